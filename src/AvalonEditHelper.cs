@@ -950,7 +950,7 @@ namespace Effidit
             return str;
         }
 
-        static public WordCountStat GetWordCountStat(TextEditor text_editor, bool is_selected)
+        static public WordCountStat GetWordCountStat(TextEditor text_editor, bool is_selected = false)
         {
             WordCountStat stat = new WordCountStat();
 

@@ -122,7 +122,7 @@ namespace Effidit
     {
         public bool enable_cloud_ime = true; // may disabled when offline. 
         public bool is_zh_ime = true;
-        public int delay_en = 250;
+        public int en_delay = 250;
 
         public bool enable_symbol_ime_zh;
         public bool enable_symbol_ime_en;
@@ -200,6 +200,8 @@ namespace Effidit
         public int tab_index_k2w;
         public int tab_index_k2s;
 
+        /// <summary>The domain chosen in the writing assistant setup.</summary>
+        public DomainId domain;
         public DomainId domain_completion;
 
         public DomainId domain_k2s;

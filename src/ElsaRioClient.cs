@@ -113,7 +113,7 @@ namespace Effidit
                 return;
             }
 
-            TextPieceSelection sel = req.text_piece.Selection;
+            TextHit sel = req.text_piece.Selection;
             string str = req.text_piece.Str;
 
             TexSmartResponse response = null;

@@ -40,8 +40,8 @@ namespace Effidit
                     enc = Encoding.Unicode;
                     break;
                 case FileEncodingId.Win1252:
-                    // Code-page encodings come from the framework's built-in tables on .NET
-                    // Framework.
+                    // Code-page encodings come from CodePagesEncodingProvider, which App registers
+                    // at start.
                     enc = Encoding.GetEncoding("Windows-1252");
                     break;
                 case FileEncodingId.GBK:

@@ -185,7 +185,7 @@ namespace Effidit
 				offset_ = Math.Max(0, current_editor_.CaretOffset);
 			}
 
-			FoundText found_text = AvalonEditHelper.FindNext(this.current_editor_, text_to_find, is_backwards, options_, -1);
+			TextHit found_text = AvalonEditHelper.FindNext(this.current_editor_, text_to_find, is_backwards, options_, -1);
 			if(found_text == null)
 			{
 				this.statusItemMain.Foreground = Brushes.Red;

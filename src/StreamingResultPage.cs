@@ -46,7 +46,7 @@ namespace Effidit {
       TextEditor editor = text_editor_;
 
       Preferences pref = config.Preferences;
-      ColorTheme.UiTheme ui_theme = pref.ui_theme;
+      InterfaceTheme ui_theme = pref.ui_theme;
       BrushTable brush_table = color_theme.GetBrushTable(ui_theme);
       string ffamily = (string.IsNullOrEmpty(config.Preferences.font_family) ?
                         Preferences.FontData.DefaultFontFamily : config.Preferences.font_family);

@@ -30,10 +30,10 @@ namespace Effidit {
 
     /// <summary>
     /// Ordinal comparison that is case-sensitive; pass include_time as false to compare only the
-    /// content.
+    /// content, and check_string as false to leave the text itself out.
     /// </summary>
-    public bool IsEqualTo(TextRecord rec, bool include_time = true) {
-      return (string.Compare(str, rec.str) == 0
+    public bool IsEqualTo(TextRecord rec, bool include_time = true, bool check_string = true) {
+      return ((!check_string || string.Compare(str, rec.str) == 0)
               && string.Compare(remarks, rec.remarks) == 0
               && string.Compare(tags, rec.tags) == 0
               && (!include_time || time.Equals(rec.time)));

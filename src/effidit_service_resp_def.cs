@@ -4,8 +4,9 @@ namespace Effidit
 {
 public class StdResponeHeader
 {
-    public int ret_code;
+    public string ret_code;
     public string ret_msg;
+    public float time_cost_ms;
 }
 
 public class NextWordItem
@@ -29,6 +30,30 @@ public class StdResponseItem
     public string suggestion;
     public List<string> digest;
     public List<StdSuggestionItem> items_for_phrase;
+    public List<List<int>> highlights;
+    public string ext_str;
+    public string suffix_str;
+    public string source_str;
+    public bool is_adjusted;
+
+    /// <summary>
+    /// The input that an IME candidate was made from (the pinyin or letters sent from the caret on).
+    /// </summary>
+    public string InputStr { get { return raw_text; } }
+
+    /// <summary>
+    /// The pinyin that a candidate leaves unconverted: the Latin letters that end ext_str after its
+    /// Chinese characters, e.g. "ren" of "北京ren"; empty when it converts all of it.
+    /// </summary>
+    public string ImePinyinSuffix()
+    {
+        if (string.IsNullOrEmpty(ext_str))
+            return "";
+        int start = ext_str.Length;
+        while (start > 0 && (char.IsAsciiLetter(ext_str[start - 1]) || ext_str[start - 1] == '\''))
+            --start;
+        return start == 0 ? "" : ext_str.Substring(start);
+    }
 }
 
 public class StdSuggestionItem
@@ -39,9 +64,8 @@ public class StdSuggestionItem
 }
 
 
-public class StdResponse
+public class StdResponse : ElsaRioResponse
 {
-    public StdResponeHeader header;
     public List<StdResponseItem> item_list = new List<StdResponseItem>();
 }
 
@@ -58,7 +82,9 @@ public class DocResultItem
 {
     public string url;
     public string domain;
-    public string title;
+    public TextWithHighlights title;
+    public string author_list;
+    public int year;
     public string abstract_zh;
     public string abstract_en;
     public string last_modified;
@@ -78,6 +104,11 @@ public class ErrorCorrectionResponseItem
     public string suggestion_prefix;
     public string suggestion_suffix;
     public float score;
+    public TextPosition source;
+    public List<int> types;
+    public List<ErrorTarget> target_list;
+    public string description_zh;
+    public string description_en;
 }
 
 public class PolishRequestItem

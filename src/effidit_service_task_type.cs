@@ -181,7 +181,8 @@ public class ArticleResult
         NotStarted,
         Connection,
         Busy,
-        Other
+        Other,
+        OnlyChunk
     }
     
     /// <summary>

@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Effidit;
+using Xunit;
+
+namespace Effidit.Tests
+{
+    /// <summary>The local tables, saved through TransactionDataBlock and read back.</summary>
+    public class DataTableTests
+    {
+        private static string NewDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "effidit_tests_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        [Fact]
+        public void OwnTextLibrarySavesAndReadsBackByTag()
+        {
+            string dir = NewDir();
+            TextCollection texts = new TextCollection(true);
+            texts.Add(TextCollection.ExampleSentences_Zh());
+            texts.Add(new TextRecord { str = "Best regards", remarks = "mail", tags = "#7;closing" });
+            Assert.True(texts.Save(dir, "my_text.dat"));
+
+            TextCollection loaded = new TextCollection(true);
+            Assert.True(loaded.Load(dir, "my_text.dat"));
+            Assert.Equal(texts.Size(), loaded.Size());
+            List<TextRecord> found = loaded.FindByTag("#7");
+            Assert.Single(found);
+            Assert.Equal("Best regards", found[0].str);
+            Assert.Equal("mail", found[0].remarks);
+            Assert.NotEmpty(loaded.FindByTag("#0"));
+            Assert.Null(loaded.FindByTag("#8"));
+
+            // a second save keeps the earlier file as a fallback, and the newest data wins
+            loaded.Add(new TextRecord { str = "See you", tags = "#8" });
+            Assert.True(loaded.Save(dir, "my_text.dat"));
+            TextCollection again = new TextCollection(true);
+            Assert.True(again.Load(dir, "my_text.dat"));
+            Assert.Single(again.FindByTag("#8"));
+        }
+
+        [Fact]
+        public void TablesIgnoreAddsUntilTheirDataIsReady()
+        {
+            TextCollection texts = new TextCollection();
+            texts.Add(new TextRecord { str = "x", tags = "#1" });
+            Assert.Equal(0, texts.Size());
+            ManagedWordTable words = new ManagedWordTable();
+            words.Add(new ManagedWord { str = "Effidit" });
+            Assert.Equal(0, words.Size());
+        }
+
+        [Fact]
+        public void IgnoredErrorsSaveAndReadBack()
+        {
+            string dir = NewDir();
+            ErrorIgnoreTable table = new ErrorIgnoreTable(true);
+            ErrorIgnoreItem item = new ErrorIgnoreItem { offset = 2, len = 1, type = (int)ErrorActionType.ReplaceAction, target = "的" };
+            table.Add("我们地家", item);
+            Assert.True(table.Save(dir, "error_ignore.dat"));
+
+            ErrorIgnoreTable loaded = new ErrorIgnoreTable(true);
+            Assert.True(loaded.Load(dir, "error_ignore.dat"));
+            ulong key = StringUtil.TextKey("我们地家");
+            Assert.True(loaded.Find(key, new ErrorIgnoreItem { offset = 2, len = 1, type = (int)ErrorActionType.ReplaceAction, target = "的" }));
+            Assert.False(loaded.Find(key, new ErrorIgnoreItem { offset = 3, len = 1, type = (int)ErrorActionType.ReplaceAction, target = "的" }));
+        }
+
+        [Fact]
+        public void OwnWordsSaveAndSearchCaseInsensitively()
+        {
+            string dir = NewDir();
+            ManagedWordTable words = new ManagedWordTable(true);
+            words.Add(new List<ManagedWord> { new ManagedWord { str = "Effidit" }, new ManagedWord { str = "EFFIDIT" }, new ManagedWord { str = "AvalonEdit" } });
+            Assert.Equal(2, words.Size());
+            Assert.True(words.Save(dir, "words.dat"));
+
+            ManagedWordTable loaded = new ManagedWordTable(true);
+            Assert.True(loaded.Load(dir, "words.dat"));
+            Assert.Equal(2, loaded.Size());
+            Assert.Single(loaded.Search("EDIT"));
+            Assert.Equal("Effidit", loaded.Find("effidit").str);
+        }
+    }
+}
