@@ -48,7 +48,7 @@ namespace Effidit
     /// <summary>The writing assistant's tabs, in the order of their buttons.</summary>
     public enum ElsaRioTabIndex { Home, AutoComplete, TextGeneration, ErrorCorrection, Polishing, K2X, DocSearch, Adv }
 
-    public enum ElsarioResponseType { Unknown, TextCompletion, Polishing, ErrorDetection, Poetry, Couplet, AutoTranslation, TextNorm }
+    public enum ElsarioResponseType { Unknown, TextCompletion, Polishing, ErrorDetection, Poetry, Couplet, AutoTranslation, TextNorm, TextGraph, DocSearch }
 
     public enum SentenceResultType { Generation, IR, MyText, CC }
 

@@ -22,6 +22,14 @@ namespace Effidit
                 server_url_ = server_url;
             }
             pref_ = pref;
+            string services_url = pref != null ? pref.services_url : null;
+            if (!string.IsNullOrEmpty(services_url))
+            {
+                string base_url = services_url.TrimEnd('/');
+                server_url_ = base_url + "/api/";
+                texsmart_server_url_ = base_url + "/nlu/api/";
+                transmart_service_url_ = base_url + "/api/imt";
+            }
 
             return true;
         }
@@ -304,6 +312,14 @@ namespace Effidit
                 else if (res_type == ElsarioResponseType.Couplet)
                 {
                     response = Newtonsoft.Json.JsonConvert.DeserializeObject<CoupletResponse>(res_str);
+                }
+                else if (res_type == ElsarioResponseType.TextGraph)
+                {
+                    response = Newtonsoft.Json.JsonConvert.DeserializeObject<TextGraphResponse>(res_str);
+                }
+                else if (res_type == ElsarioResponseType.DocSearch)
+                {
+                    response = Newtonsoft.Json.JsonConvert.DeserializeObject<DocSearchResponse>(res_str);
                 }
                 else
                 {

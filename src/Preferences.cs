@@ -53,6 +53,11 @@ namespace Effidit
 
         public AutoFormatSpec auto_format_spec = new AutoFormatSpec();
         public ElsaRioConfiguration elsario = new ElsaRioConfiguration();
+        /// <summary>
+        /// Base address of one host that serves all three assistant services (/api/, /nlu/api/,
+        /// /api/imt), e.g. the local stand-in; empty keeps the built-in addresses.
+        /// </summary>
+        public string services_url = "";
 
         // tutor config
         public int next_tutor_item;

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Effidit;
+using Xunit;
+
+namespace Effidit.Tests
+{
+    /// <summary>The writing assistant's client jobs against the stand-in services.</summary>
+    public class ElsaRioClientTests : IClassFixture<ServicesFixture>
+    {
+        private readonly ElsaRioClient client_;
+
+        public ElsaRioClientTests(ServicesFixture services)
+        {
+            client_ = ServicesFixture.Client(services.Url);
+        }
+
+        /// <summary>Runs one request through a worker loop of the client, as the program's threads do.</summary>
+        private TaskResponse Run(StdTaskRequest req, ElsarioResponseType res_type)
+        {
+            StdTaskTable table = new StdTaskTable();
+            table.PushRequest(req);
+            client_.ProcessElsarioRequest(table, res_type, new MessageQueue());
+            return table.PopResponse();
+        }
+
+        [Fact]
+        public void PolishingReturnsRewritesAndExpansions()
+        {
+            Segment seg = new Segment { str = "This is a very good idea, we begin today.", offset = 0, len = 41 };
+            TextPolishResponseEx res = client_.ProcessPolishingRequest(new TextPolishingArgs { seg = seg, type_id = PolishingTypeId.StdRewriting, is_from_main_editor = true });
+            Assert.Null(res.error_message);
+            Assert.Contains(res.res.rewriting_list, item => item.text == "This is a really fine idea, we start today.");
+            Assert.Contains(res.res.rewriting_list, item => item.text.StartsWith("we begin today, This is"));
+            Assert.Single(res.res.expand_list);
+
+            TextPolishResponseEx panel = client_.ProcessPolishingRequest(new TextPolishingArgs { seg = seg, type_id = PolishingTypeId.Expansion, is_from_main_editor = false });
+            Assert.Equal(0, panel.res.RewritingCount());
+            Assert.Equal(1, panel.res.ExpansionCount());
+
+            TextPolishResponseEx summary = client_.ProcessPolishingRequest(new TextPolishingArgs { seg = new Segment { str = "One. Two." }, type_id = PolishingTypeId.Summarization });
+            Assert.Equal("One.", summary.res.rewriting_list[0].text);
+
+            // classical conversion is skipped on the client for text that is not Chinese
+            TextPolishResponseEx skipped = client_.ProcessPolishingRequest(new TextPolishingArgs { seg = seg, type_id = PolishingTypeId.ToClassicalZh, is_from_main_editor = true });
+            Assert.Null(skipped.res);
+            Assert.Null(skipped.error_message);
+        }
+
+        [Fact]
+        public void ErrorCorrectionFindsErrorsPerSentence()
+        {
+            List<string> sentences = new List<string> { "we saw the the cat.", "All fine." };
+            TaskResponse res = Run(new StdTaskRequest { fn = "error_correction", text_list = sentences }, ElsarioResponseType.ErrorDetection);
+            TextErrorTable table = new TextErrorTable();
+            Assert.Equal(2, table.Add(sentences, (ErrorCorrectionResponse)res.response));
+
+            List<ErrorItem> errors = table.Find(StringUtil.TextKey(sentences[0])).error_list;
+            ErrorItem delete = errors.Single(e => e.GetActionType() == (int)ErrorActionType.DeleteAction);
+            Assert.Equal(" the", sentences[0].Substring(delete.pos.offset, delete.pos.len));
+            ErrorItem replace = errors.Single(e => e.GetActionType() == (int)ErrorActionType.ReplaceAction);
+            Assert.Equal(0, replace.pos.offset);
+            Assert.Equal("W", replace.GetTargetString());
+            Assert.Null(table.Find(StringUtil.TextKey(sentences[1])).error_list);
+        }
+
+        [Fact]
+        public void PoetryAndCoupletsAreBuiltFromTheKeywords()
+        {
+            PoetryConfiguration config = new PoetryConfiguration { len = 5, hit_type = 1 };
+            TaskResponse poetry = Run(new StdTaskRequest { fn = "poetry", text_list = new List<string> { "春风" }, poetry_config = config }, ElsarioResponseType.Poetry);
+            Poem poem = ((PoetryResponse)poetry.response).item_list[0];
+            Assert.Equal(2, poem.sentences.Count);
+            Assert.StartsWith("春", poem.sentences[0]);
+            Assert.StartsWith("风", poem.sentences[1]);
+            Assert.Equal(6, poem.sentences[0].Length);
+
+            TaskResponse couplet = Run(new StdTaskRequest { fn = "couplet", text_list = new List<string> { "春风得意" }, poetry_config = new PoetryConfiguration { len = 7, hit_type = 1 } }, ElsarioResponseType.Couplet);
+            Couplet first = ((CoupletResponse)couplet.response).item_list[0];
+            Assert.StartsWith("春", first.simplified.content[0]);
+            Assert.StartsWith("风", first.simplified.content[1]);
+            Assert.StartsWith("風", first.complex.content[1]);
+        }
+
+        [Fact]
+        public void TranslationAndRestoreCase()
+        {
+            AutoTranslationResponse zh = client_.AutoTranslation("hello world\ngood morning", "en", "zh");
+            Assert.Equal("hello world\ngood morning", zh.source_text);
+            Assert.Equal("[zh] 你好 世界\n[zh] 好 早上", zh.auto_translation);
+            Assert.Equal("[en] hello world", client_.AutoTranslation("你好世界", "zh", "en").auto_translation);
+
+            Assert.Equal("Hello, I am here. It works.", client_.ProcessRestoreCaseRequest("hello, i am here. it works."));
+            TexSmartResponse nlu = client_.ProcessNluRequest("we met Alice", false);
+            Assert.Equal(3, nlu.word_list.Count);
+            Assert.Equal("Alice", nlu.entity_list.Single().str);
+        }
+
+        [Fact]
+        public void StreamedGenerationArrivesInChunks()
+        {
+            ArticleResult result = new ArticleResult();
+            Assert.True(client_.GenerateArticle(result, "prompt_generation", "write about spring rain", "prefix"));
+            Assert.True(result.HasAllChunks());
+            Assert.Equal(ArticleResult.ErrorType.Succ, result.GetErrorType());
+            StringBuilder text = new StringBuilder();
+            int count = 0;
+            for (ArticleResultChunk chunk = result.NextChunk(); chunk != null; chunk = result.NextChunk(), ++count)
+            {
+                text.Append(chunk.chunk);
+            }
+            Assert.True(count > 1);
+            Assert.Equal("write about spring rain. rain spring about write.", text.ToString());
+        }
+
+        [Fact]
+        public void KeywordRequestsAreParsedByKind()
+        {
+            TaskResponse words = Run(new StdTaskRequest { fn = "k2w", keyword_array = new[] { "good" } }, ElsarioResponseType.TextGraph);
+            TextGraphResponse graph = Assert.IsType<TextGraphResponse>(words.response);
+            Assert.Contains(graph.term_result_list, t => t.label == "r.sim" && t.item_list[0].text == "fine");
+            Assert.Contains(graph.term_result_list, t => t.label == "r.trans.en2zh" && t.item_list[0].text == "好");
+
+            TaskResponse docs = Run(new StdTaskRequest { fn = "doc_search", keyword_array = new[] { "rain", "soil" } }, ElsarioResponseType.DocSearch);
+            DocResultItem doc = Assert.IsType<DocSearchResponse>(docs.response).item_list[0];
+            Assert.Equal("A study of rain and soil", doc.title.str);
+            Assert.Equal(new List<int> { 11, 15 }, doc.title.highlights[0]);
+
+            TaskResponse sentences = Run(new StdTaskRequest { fn = "k2s", keyword_array = new[] { "rain" } }, ElsarioResponseType.TextCompletion);
+            Assert.All(Assert.IsType<TextCompletionResponse>(sentences.response).item_list, item => Assert.Contains("rain", item.text));
+        }
+
+        [Fact]
+        public void ReportsAreAnswered()
+        {
+            StdTaskTable table = new StdTaskTable();
+            MessageQueue queue = new MessageQueue();
+            table.PushRequest(new StdTaskRequest { fn = "record_data", style = "prompt_generation", prompt = "p", text_list = new List<string> { "prefix", "result" }, len = 4 });
+            client_.ProcessElsarioReport(table, queue);
+            string log = queue.ToList().Single();
+            Assert.StartsWith("Fn: record_data, module: prompt_generation, ret_code: 0", log);
+        }
+
+        [Fact]
+        public void AnUnreachableServiceGivesEmptyResultsWithoutThrowing()
+        {
+            ElsaRioClient offline = ServicesFixture.Client("http://127.0.0.1:9/");
+            Assert.Equal("", offline.ProcessPoetryRequest(new List<string> { "春" }, new PoetryConfiguration()));
+            Assert.Equal("Empty response.", offline.ProcessPolishingRequest(new TextPolishingArgs { seg = new Segment { str = "x" } }).error_message);
+            Assert.Null(offline.AutoTranslation("hello", "en", "zh"));
+            Assert.Null(offline.ProcessRestoreCaseRequest("hello"));
+            ArticleResult result = new ArticleResult();
+            Assert.False(offline.GenerateArticle(result, "prompt_generation", "p", ""));
+            Assert.Equal(ArticleResult.ErrorType.Connection, result.GetErrorType());
+        }
+    }
+}
