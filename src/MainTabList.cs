@@ -13,12 +13,18 @@ namespace Effidit
     public class MainTabList
     {
         private readonly List<MainTabItem> tabs_ = new List<MainTabItem>();
-        private readonly TabControl tab_control_;
+        // the TabControl's items and selection, when there is one (kept as plain types so that
+        // the bookkeeping runs without WPF)
+        private readonly System.Collections.IList tab_items_;
+        private readonly Action<int> show_tab_;
         private int current_index_ = -1;
 
-        public MainTabList(TabControl tab_control = null)
+        public MainTabList() { }
+
+        public MainTabList(TabControl tab_control)
         {
-            tab_control_ = tab_control;
+            tab_items_ = tab_control.Items;
+            show_tab_ = index => tab_control.SelectedIndex = index;
         }
 
         /// <summary>The files of the tabs, in tab order.</summary>
@@ -54,12 +60,12 @@ namespace Effidit
         }
 
         /// <summary>Adds a tab at the end and selects it.</summary>
-        public void AddTab(MainTabItem tab, TabItem tab_item = null)
+        public void AddTab(MainTabItem tab, object tab_item = null)
         {
             tabs_.Add(tab);
-            if (tab_item != null)
+            if (tab_items_ != null && tab_item != null)
             {
-                tab_control_.Items.Add(tab_item);
+                tab_items_.Add(tab_item);
             }
             SelectTab(tabs_.Count - 1);
         }
@@ -70,9 +76,9 @@ namespace Effidit
             if (index < 0 || index >= tabs_.Count)
                 return;
             tabs_.RemoveAt(index);
-            if (tab_control_ != null)
+            if (tab_items_ != null)
             {
-                tab_control_.Items.RemoveAt(index);
+                tab_items_.RemoveAt(index);
             }
             SelectTab(Math.Min(index, tabs_.Count - 1));
         }
@@ -82,9 +88,9 @@ namespace Effidit
             if (index < -1 || index >= tabs_.Count)
                 return;
             current_index_ = index;
-            if (tab_control_ != null)
+            if (show_tab_ != null)
             {
-                tab_control_.SelectedIndex = index;
+                show_tab_(index);
             }
         }
 
@@ -101,11 +107,11 @@ namespace Effidit
             tabs_[left] = tabs_[right];
             tabs_[right] = tab;
             int current = current_index_ == left ? right : (current_index_ == right ? left : current_index_);
-            if (tab_control_ != null)
+            if (tab_items_ != null)
             {
-                object item = tab_control_.Items[left];
-                tab_control_.Items.RemoveAt(left);
-                tab_control_.Items.Insert(right, item);
+                object item = tab_items_[left];
+                tab_items_.RemoveAt(left);
+                tab_items_.Insert(right, item);
             }
             SelectTab(current);
         }
