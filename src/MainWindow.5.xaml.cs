@@ -23,6 +23,7 @@ namespace Effidit
         private StdTaskTable completion_task_table_ = new StdTaskTable();
         private StdTaskTable k2w_task_table_ = new StdTaskTable();
         private StdTaskTable k2s_task_table_ = new StdTaskTable();
+        private StdTaskTable k2s_gen_task_table_ = new StdTaskTable();
         private StdTaskTable doc_search_task_table_ = new StdTaskTable();
         private StdTaskTable error_task_table_ = new StdTaskTable();
         private StdTaskTable poetry_task_table_ = new StdTaskTable();
@@ -245,6 +246,7 @@ namespace Effidit
             translationTargetLangComboBox.SelectedIndex = target_idx;
 
             WindowUtil.PopulateComboBox(keywordComboBox, cfg.k2x_history_map.ContainsKey(cfg.k2x_type) ? cfg.k2x_history_map[cfg.k2x_type] : null);
+            k2xTabControl.SelectedIndex = (cfg.k2x_type == K2xTypeId.Word) ? cfg.tab_index_k2w : cfg.tab_index_k2s;
 
             handle_combobox_selection_changed_ = old_handle;
             SetElsarioStates();
@@ -1015,21 +1017,19 @@ namespace Effidit
         private void QueueNextErrorBatch(MainTabItem tab)
         {
             ErrorDetectionData data = tab.error_detection_data;
-            StdTaskRequest req = ErrorCorrection.BuildErrorCheckingRequest(tab, data);
-            req.target_lang = StringUtil.IsChineseText(tab.text_editor.Text) ? "zh" : "en";
-            if (req.text_list.Count > 0)
+            // lines whose sentences are all known already need no request
+            while (data.line_to_process < tab.text_editor.Document.LineCount)
             {
-                error_task_table_.PushRequest(req);
+                StdTaskRequest req = ErrorCorrection.BuildErrorCheckingRequest(tab, data);
+                if (req.text_list.Count > 0)
+                {
+                    req.target_lang = StringUtil.IsChineseText(tab.text_editor.Text) ? "zh" : "en";
+                    error_task_table_.PushRequest(req);
+                    return;
+                }
             }
-            else if (data.line_to_process < tab.text_editor.Document.LineCount)
-            {
-                QueueNextErrorBatch(tab);
-            }
-            else
-            {
-                data.is_in_progress = false;
-                RefreshErrorUnderlines();
-            }
+            data.is_in_progress = false;
+            RefreshErrorUnderlines();
         }
 
         private void StopErrorDetection()
@@ -1447,6 +1447,13 @@ namespace Effidit
                     web_view_group_.KeywordIrResults.data = WebPageData.CreateWaiting(theme, lang, waiting);
                     page_content_builder_.Display(web_view_group_.KeywordIrResults);
                     k2s_task_table_.PushRequest(req);
+                    StdTaskRequest gen_req = new StdTaskRequest();
+                    gen_req.Set(req);
+                    gen_req.is_ir = false;
+                    gen_req.style = "generation";
+                    web_view_group_.KeywordGenResults.data = WebPageData.CreateWaiting(theme, lang, InterfaceText.SentenceGenerationInProgress);
+                    page_content_builder_.Display(web_view_group_.KeywordGenResults);
+                    k2s_gen_task_table_.PushRequest(gen_req);
                     ShowMyLibraryResults(query);
                     break;
                 default:
@@ -1697,18 +1704,18 @@ namespace Effidit
         {
             MainTabItem tab = main_tabs_.CurrentTab();
             StdResponse response = res.response as StdResponse;
-            if (tab == null || response == null || ime_text_piece_ == null || !elsario_data_.is_in_auto_suggestion)
+            if (tab == null || response == null)
             {
                 return;
             }
             CloudImeConfig ime = main_config_.ElsaRioConfig.ime;
-            if (ime.is_zh_ime && res.request.tab_sid != tab.ime_session.pinyin)
-            {
-                return;
-            }
-            if (ime.is_zh_ime && !string.IsNullOrEmpty(res.request.tab_sid))
+            if (res.request.ime_session != null && !string.IsNullOrEmpty(res.request.tab_sid))
             {
                 elsario_data_.AddImeToCache(res.request.tab_sid, response, TimeSpan.FromMinutes(30));
+            }
+            if (ime_text_piece_ == null || !elsario_data_.is_in_auto_suggestion || (ime.is_zh_ime && res.request.tab_sid != tab.ime_session.pinyin))
+            {
+                return;
             }
             latest_network_latency_ = (int)res.end2end_time_cost;
             ShowImeCandidates(tab, response, ime_text_piece_);
@@ -1813,6 +1820,7 @@ namespace Effidit
             tab.has_new_changes = !ContentMetaEquals(tab.file_data.content_meta, editor.Text);
             tab.has_new_for_preview = true;
             tab.error_detection_data.has_new_text_changes = true;
+            tab.error_detection_data.counter_for_restart = 0;
             if (was_changed != tab.has_new_changes)
             {
                 UpdateTabHeader(main_tabs_.CurrentIndex());
@@ -1959,6 +1967,7 @@ namespace Effidit
             {
                 client.ProcessElsarioRequest(k2w_task_table_, ElsarioResponseType.TextGraph, queue);
                 client.ProcessElsarioRequest(k2s_task_table_, ElsarioResponseType.TextCompletion, queue);
+                client.ProcessElsarioRequest(k2s_gen_task_table_, ElsarioResponseType.TextCompletion, queue);
                 client.ProcessElsarioRequest(doc_search_task_table_, ElsarioResponseType.DocSearch, queue);
             });
             error_detection_thread_ = StartWorker(() => client.ProcessElsarioRequest(error_task_table_, ElsarioResponseType.ErrorDetection, queue));
@@ -2012,6 +2021,8 @@ namespace Effidit
             {
                 web_view_group_.KeywordIrResults.data = WebPageData.CreateTermGraphRes(theme, lang, res);
                 page_content_builder_.Display(web_view_group_.KeywordIrResults);
+                web_view_group_.BilingualDictResults.data = web_view_group_.KeywordIrResults.data;
+                page_content_builder_.Display(web_view_group_.BilingualDictResults);
             }
             if ((res = k2s_task_table_.PopLatestResponse()) != null)
             {
@@ -2019,6 +2030,11 @@ namespace Effidit
                 data.SentenceResType = SentenceResultType.IR;
                 web_view_group_.KeywordIrResults.data = data;
                 page_content_builder_.Display(web_view_group_.KeywordIrResults);
+            }
+            if ((res = k2s_gen_task_table_.PopLatestResponse()) != null)
+            {
+                web_view_group_.KeywordGenResults.data = WebPageData.CreateSentenceRes(theme, lang, res);
+                page_content_builder_.Display(web_view_group_.KeywordGenResults);
             }
             if ((res = doc_search_task_table_.PopLatestResponse()) != null)
             {
@@ -2075,6 +2091,31 @@ namespace Effidit
                 elsario_data_.translation_data.TaskResponse = task_res;
                 web_view_group_.AdvResults.data = elsario_data_.translation_data;
                 page_content_builder_.Display(web_view_group_.AdvResults);
+            }
+
+            // the most common pinyin are asked for while the input method is idle, and cached
+            CloudImeConfig ime_config = main_config_.ElsaRioConfig.ime;
+            List<string> pinyin_for_caching = elsario_data_.PinyinForCaching;
+            if (ime_config.enable_cloud_ime && ime_config.is_zh_ime && !elsario_data_.is_in_auto_suggestion
+                && pinyin_for_caching_idx_ < pinyin_for_caching.Count && !ime_task_table_.HasRequest())
+            {
+                string pinyin = pinyin_for_caching[pinyin_for_caching_idx_++];
+                TextPiece piece = new TextPiece { Str = pinyin };
+                piece.Selection.Length = pinyin.Length;
+                ime_task_table_.PushRequest(new StdTaskRequest { fn = "cloud_ime", text_piece = piece, tab_sid = pinyin,
+                    ime_session = new ImeSession { pinyin = pinyin } });
+            }
+
+            // automatic error detection starts again a second after the text stops changing
+            MainTabItem current_tab = main_tabs_.CurrentTab();
+            if (current_tab != null && main_config_.ElsaRioConfig.enable_auto_error_detection && !current_tab.is_binary)
+            {
+                ErrorDetectionData error_data = current_tab.error_detection_data;
+                if (error_data.has_new_text_changes && !error_data.is_in_progress && ++error_data.counter_for_restart >= 20)
+                {
+                    error_data.counter_for_restart = 0;
+                    StartErrorDetection(false);
+                }
             }
 
             ConsumeArticleChunks(streaming_result_pages_[0], textGenStatusBar);

@@ -33,7 +33,7 @@ namespace Effidit
         public PoetryConfiguration poetry_config;
         /// <summary>
         /// Copies the listed fields one by one. Reference fields (text_piece, text_list, key_list,
-        /// keyword_array, poetry_config) are shared with the source, not duplicated. A field added
+        /// keyword_array, ime_session, poetry_config) are shared with the source, not duplicated. A field added
         /// to the class is not copied until it is added here too.
         /// </summary>
         public void Set(StdTaskRequest source)
@@ -58,6 +58,7 @@ namespace Effidit
             is_symbol = source.is_symbol;
             is_for_background = source.is_for_background;
             delay = source.delay;
+            ime_session = source.ime_session;
             poetry_config = source.poetry_config;
         }
         /// <summary>

@@ -133,6 +133,50 @@ namespace Effidit.Tests
         }
 
         [Fact]
+        public void CompletionOfTheTextBeforeTheCaretAndAcrossLanguages()
+        {
+            TextPiece piece = new TextPiece { Str = "rain falls on the soil" };
+            piece.Selection.Start = piece.Str.Length;
+            TaskResponse done = Run(new StdTaskRequest { fn = "text_completion", text_piece = piece, is_ir = true, is_prefix = true }, ElsarioResponseType.TextCompletion);
+            List<TextCompletionResItem> items = Assert.IsType<TextCompletionResponse>(done.response).item_list;
+            Assert.Equal("soil the", items[1].text);
+
+            TextPiece zh = new TextPiece { Str = "好" };
+            zh.Selection.Start = 1;
+            TaskResponse cross = Run(new StdTaskRequest { fn = "cross_lang_ir", text_piece = zh, is_ir = true, is_cross_lang = true }, ElsarioResponseType.TextCompletion);
+            CrossLangIrResItem item = Assert.IsType<CrossLangIrResponse>(cross.response).item_list.Single();
+            Assert.Contains("good", item.en_text.str);
+        }
+
+        [Fact]
+        public void CloudImeCandidatesAreCachedAndLearned()
+        {
+            TextPiece piece = new TextPiece { Str = "nihao" };
+            piece.Selection.Length = 5;
+            StdTaskRequest req = new StdTaskRequest { fn = "cloud_ime", text_piece = piece, ime_session = new ImeSession { pinyin = "nihao" } };
+            StdResponse res = Assert.IsType<StdResponse>(Run(req, ElsarioResponseType.Unknown).response);
+            Assert.Equal(new[] { "你好", "你" }, res.item_list.Select(i => i.text));
+            Assert.Equal("hao", res.item_list[1].ImePinyinSuffix());
+
+            ElsaRioData data = new ElsaRioData();
+            data.AddImeToCache("nihao", res, TimeSpan.FromMinutes(1));
+            Assert.Same(res, data.GetCachedImeResponse("nihao"));
+            Assert.Null(data.GetCachedImeResponse("ni"));
+
+            // a phrase chosen three times for the pinyin comes first
+            ImeAdjustmentData learned = new ImeAdjustmentData(true);
+            AutoSuggestionData suggestions = new AutoSuggestionData();
+            learned.Add("nihao", "拟好", false);
+            suggestions.SetItems(res.item_list, piece, learned);
+            Assert.Equal(new[] { "你好", "拟好", "你" }, suggestions.Items.Select(i => i.text));
+            learned.Add("nihao", "拟好", false);
+            learned.Add("nihao", "拟好", false);
+            suggestions.SetItems(res.item_list, piece, learned);
+            Assert.Equal("拟好", suggestions.Items[0].text);
+            Assert.True(suggestions.Items[0].is_adjusted);
+        }
+
+        [Fact]
         public void ReportsAreAnswered()
         {
             StdTaskTable table = new StdTaskTable();
