@@ -945,7 +945,9 @@ namespace Effidit
             {
                 page.OnTextChanged();
             }
-            if (result.HasAllChunks() && result.IsInProgress())
+            // a stream ends with its last chunk, or with a connection error before any chunk
+            bool is_ended = result.HasAllChunks() || result.GetErrorType() == ArticleResult.ErrorType.Connection;
+            if (is_ended && result.IsInProgress())
             {
                 result.SetIsInProgress(false);
                 int ui = (int)main_config_.InterfaceLanguage;
