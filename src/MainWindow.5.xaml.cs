@@ -229,7 +229,7 @@ namespace Effidit
             Fill(coupletOrderComboBox, poetry.couplet_order, InterfaceText.CoupletOrder1[ui], InterfaceText.CoupletOrder2[ui]);
             Fill(coupletCharTypeComboBox, poetry.char_type, InterfaceText.CoupletSimplifiedChar[ui], InterfaceText.CoupletTraditionalChar[ui]);
             DomainMap domain_map = main_config_.GetDomainMap();
-            Fill(elsarioDomainComboBox, (int)cfg.GetDomainId(elsario_tab_index_), domain_map.IdToName(DomainId.General, lang), domain_map.IdToName(DomainId.Academic, lang));
+            Fill(elsarioDomainComboBox, -1, domain_map.IdToName(DomainId.General, lang), domain_map.IdToName(DomainId.Academic, lang));
 
             List<TranslationLang> languages = elsario_data_.translation_lang_table.LanguageList();
             int source_idx = Math.Max(0, translationSourceLangComboBox.SelectedIndex);
@@ -279,9 +279,15 @@ namespace Effidit
             advFunctionComboBox.Visibility = (elsario_tab_index_ == ElsaRioTabIndex.Adv) ? Visibility.Visible : Visibility.Collapsed;
             polishingTypeComboBox.Visibility = (elsario_tab_index_ == ElsaRioTabIndex.Polishing) ? Visibility.Visible : Visibility.Collapsed;
             k2xTypeComboBox.Visibility = (elsario_tab_index_ == ElsaRioTabIndex.K2X) ? Visibility.Visible : Visibility.Collapsed;
-            bool has_domain = elsario_tab_index_ == ElsaRioTabIndex.AutoComplete
+            bool has_domain = elsario_tab_index_ == ElsaRioTabIndex.AutoComplete || elsario_tab_index_ == ElsaRioTabIndex.DocSearch
                 || (elsario_tab_index_ == ElsaRioTabIndex.K2X && cfg.k2x_type != K2xTypeId.Word);
             elsarioDomainComboBox.Visibility = has_domain ? Visibility.Visible : Visibility.Collapsed;
+            bool old_handle = handle_combobox_selection_changed_;
+            handle_combobox_selection_changed_ = false;
+            elsarioDomainComboBox.SelectedIndex = (int)cfg.GetDomainId(elsario_tab_index_ == ElsaRioTabIndex.DocSearch ? ElsaRioTabIndex.K2X : elsario_tab_index_);
+            handle_combobox_selection_changed_ = old_handle;
+            keyword_query_row_.Visibility = (elsario_tab_index_ == ElsaRioTabIndex.K2X || elsario_tab_index_ == ElsaRioTabIndex.DocSearch)
+                ? Visibility.Visible : Visibility.Collapsed;
             feedbackPanel.Visibility = (elsario_tab_index_ == ElsaRioTabIndex.Home || elsario_tab_index_ == ElsaRioTabIndex.TextGeneration)
                 ? Visibility.Collapsed : Visibility.Visible;
 
@@ -392,13 +398,11 @@ namespace Effidit
             if (idx >= 0)
             {
                 SelectElsarioTab((ElsaRioTabIndex)idx);
-                if (src == buttonK2X || src == buttonDocSearchView)
+                // document search is the keyword search for documents
+                ElsaRioConfiguration cfg = main_config_.ElsaRioConfig;
+                if (src == buttonDocSearchView || (src == buttonK2X && cfg.k2x_type == K2xTypeId.Doc))
                 {
-                    K2xTypeId k2x_type = (src == buttonDocSearchView) ? K2xTypeId.Doc : main_config_.ElsaRioConfig.k2x_type;
-                    if (src == buttonDocSearchView || k2x_type == K2xTypeId.Doc)
-                    {
-                        main_config_.ElsaRioConfig.k2x_type = (src == buttonDocSearchView) ? K2xTypeId.Doc : K2xTypeId.Sentence;
-                    }
+                    cfg.k2x_type = (src == buttonDocSearchView) ? K2xTypeId.Doc : K2xTypeId.Sentence;
                     SetElsarioInterfaceText();
                 }
             }
@@ -860,6 +864,10 @@ namespace Effidit
                 return;
             }
             ElsaRioConfiguration cfg = main_config_.ElsaRioConfig;
+            if (prefixStyleComboBox.SelectedIndex >= 0)
+            {
+                cfg.text_style = (TextStyleId)prefixStyleComboBox.SelectedIndex;
+            }
             if (show_tab)
             {
                 SelectElsarioTab(ElsaRioTabIndex.AutoComplete);
@@ -1460,6 +1468,10 @@ namespace Effidit
                     break;
                 default:
                     req.fn = "doc_search";
+                    if (elsario_tab_index_ != ElsaRioTabIndex.DocSearch)
+                    {
+                        SelectElsarioTab(ElsaRioTabIndex.DocSearch);
+                    }
                     web_view_group_.DocSearch.data = WebPageData.CreateWaiting(theme, lang, waiting);
                     page_content_builder_.Display(web_view_group_.DocSearch);
                     doc_search_task_table_.PushRequest(req);
