@@ -35,7 +35,9 @@ namespace Effidit
         // polishing and translation are single calls, run on a pool thread
         private TextPolishResponseEx polishing_result_;
         private PolishingTypeId polishing_result_type_;
+        private string polishing_result_text_;
         private AutoTranslationResponse translation_result_;
+        private bool has_translation_result_;
         private object result_lock_ = new object();
         private AutoSuggestionWindow auto_suggestion_window_ = new AutoSuggestionWindow();
         private AutoSuggestionData auto_suggestion_data_ = new AutoSuggestionData();
@@ -491,24 +493,23 @@ namespace Effidit
         /// </summary>
         private void ReportFeedback(int rate)
         {
+            WebViewEx web_view = CurrentWebView();
+            TaskResponse shown = (web_view != null && web_view.data != null) ? web_view.data.TaskResponse : null;
+            if (shown == null || shown.request == null || shown.response == null)
+            {
+                return;
+            }
             StdTaskRequest req = new StdTaskRequest();
             req.fn = "record_data";
             req.style = elsario_tab_index_.ToString();
             req.len = rate;
-            req.text_list = new List<string>();
-            WebViewEx web_view = CurrentWebView();
-            if (web_view != null && web_view.data != null && web_view.data.TaskResponse != null && web_view.data.TaskResponse.request != null)
-            {
-                StdTaskRequest shown = web_view.data.TaskResponse.request;
-                req.prompt = shown.fn;
-                if (shown.text_piece != null) req.text_list.Add(shown.text_piece.Str);
-                if (shown.keyword_array != null) req.text_list.Add(string.Join(" ", shown.keyword_array));
-                if (shown.text_list != null) req.text_list.AddRange(shown.text_list);
-            }
-            if (req.text_list.Count == 0)
-            {
-                req.text_list.Add(elsario_tab_index_.ToString());
-            }
+            // the report pairs the request's text with the reply that was shown
+            StdTaskRequest asked = shown.request;
+            string request_text = (asked.text_piece != null) ? asked.text_piece.Str
+                : ((asked.keyword_array != null) ? string.Join(" ", asked.keyword_array)
+                : ((asked.text_list != null) ? string.Join("\n", asked.text_list) : ""));
+            req.text_piece = new TextPiece { Str = request_text };
+            req.text_list = new List<string> { Newtonsoft.Json.JsonConvert.SerializeObject(shown.response) };
             report_task_table_.PushRequest(req);
             statusItemSub.Text = InterfaceText.FeedbackAck[(int)main_config_.InterfaceLanguage];
         }
@@ -683,7 +684,7 @@ namespace Effidit
                 OpenUrl(url);
                 return;
             }
-            string name = System.Uri.UnescapeDataString(url.Substring(prefix.Length));
+            string name = System.Web.HttpUtility.UrlDecode(url.Substring(prefix.Length));
             int dot = name.LastIndexOf('.');
             if (dot > 0)
             {
@@ -709,7 +710,7 @@ namespace Effidit
             }
             else if (name.StartsWith("web_search_"))
             {
-                OpenUrl(main_config_.GetSearchUrl(name.Substring("web_search_".Length)));
+                OpenUrl(main_config_.GetSearchUrl(name.Substring("web_search_".Length), false));
             }
             else if (name.StartsWith("k2x_") && parts.Length >= 3)
             {
@@ -1363,11 +1364,12 @@ namespace Effidit
                 {
                     polishing_result_ = res;
                     polishing_result_type_ = args.type_id;
+                    polishing_result_text_ = args.seg.str;
                 }
             });
         }
 
-        private void ShowPolishingResult(TextPolishResponseEx res, PolishingTypeId type_id)
+        private void ShowPolishingResult(TextPolishResponseEx res, PolishingTypeId type_id, string text)
         {
             WebViewEx web_view = web_view_group_.Polishing;
             if (res.res == null)
@@ -1380,6 +1382,7 @@ namespace Effidit
             {
                 TaskResponse task_res = new TaskResponse();
                 task_res.response = res.res;
+                task_res.request = new StdTaskRequest { fn = "text_polish", text_piece = new TextPiece { Str = text } };
                 task_res.end2end_time_cost = res.end2end_time_cost;
                 web_view.data = WebPageData.CreateTextPolishingRes(main_config_.Preferences.ui_theme, main_config_.InterfaceLanguage, task_res, type_id);
             }
@@ -1545,6 +1548,7 @@ namespace Effidit
                 lock (result_lock_)
                 {
                     translation_result_ = res;
+                    has_translation_result_ = true;
                 }
             });
         }
@@ -2084,23 +2088,34 @@ namespace Effidit
 
             TextPolishResponseEx polishing = null;
             AutoTranslationResponse translation = null;
+            bool has_translation = false;
             PolishingTypeId polishing_type;
+            string polishing_text;
             lock (result_lock_)
             {
                 polishing = polishing_result_;
                 polishing_type = polishing_result_type_;
+                polishing_text = polishing_result_text_;
                 translation = translation_result_;
+                has_translation = has_translation_result_;
                 polishing_result_ = null;
                 translation_result_ = null;
+                has_translation_result_ = false;
             }
             if (polishing != null)
             {
-                ShowPolishingResult(polishing, polishing_type);
+                ShowPolishingResult(polishing, polishing_type, polishing_text);
             }
-            if (translation != null)
+            if (has_translation && translation == null)
+            {
+                web_view_group_.AdvResults.data = WebPageData.CreateSimple(theme, lang, InterfaceText.ConnectionError);
+                page_content_builder_.Display(web_view_group_.AdvResults);
+            }
+            else if (translation != null)
             {
                 TaskResponse task_res = new TaskResponse();
                 task_res.response = translation;
+                task_res.request = new StdTaskRequest { fn = "auto_translation_block", text_piece = new TextPiece { Str = translation.source_text } };
                 elsario_data_.translation_data = new WebPageData(WebPageDataType.TranslationResults, theme, lang);
                 elsario_data_.translation_data.TaskResponse = task_res;
                 web_view_group_.AdvResults.data = elsario_data_.translation_data;
