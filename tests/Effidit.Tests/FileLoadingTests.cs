@@ -67,6 +67,54 @@ namespace Effidit.Tests
             Assert.NotNull(FileLoading.SaveTextContent("x", Path.Combine(path, "no", "dir"), Encoding.UTF8, FileEncodingId.UTF8));
         }
 
+        [Fact]
+        public void LargeFilesArePagedOnTheLoadingThread()
+        {
+            StringBuilder text = new StringBuilder();
+            for (int i = 0; i < 2500; ++i)
+            {
+                text.AppendFormat("line {0}\n", i);
+            }
+            string path = TempFile(Encoding.UTF8.GetBytes(text.ToString()));
+            FileLoadingConfig config = Config();
+            FileContent first = FileLoading.LoadContent(path, true, null, config);
+            Assert.Equal(1000, first.first_page.line_count);
+
+            // as the window's file-loading thread does: run until every page is found
+            FileLoadingTaskHandler handler = new FileLoadingTaskHandler();
+            FileLoadingTask task = new FileLoadingTask { FilePath = path, Encoding = first.encoding.Value, Config = config };
+            task.PageList.Add(first.first_page);
+            handler.AddTask(task);
+            FileLoadingTask done = null;
+            for (int loops = 0; loops < 100 && (done == null || !done.IsDone); ++loops)
+            {
+                handler.Run();
+                done = handler.RetrieveDoneTask() ?? done;
+            }
+            Assert.True(done.IsDone);
+            Assert.Equal(3, done.PageList.Count);
+            FileContent last = FileLoading.LoadTextContent(path, done.PageList[2], first.encoding.Value);
+            Assert.StartsWith("line 2000\n", last.text);
+            Assert.EndsWith("line 2499\n", last.text);
+        }
+
+        [Fact]
+        public void BinaryAndTabSeparatedFilesGetTheirViews()
+        {
+            string bin_path = TempFile(new byte[] { 0x00, 0x01, 0x41, 0xFF });
+            FileContent bin = FileLoading.LoadContent(bin_path, false, null, Config());
+            Assert.True(bin.is_binary);
+            Assert.StartsWith("00 01 41 FF", bin.text);
+            Assert.Equal(FileType.Binary, FileData.GetFileType(new FileInfo(bin_path), bin));
+
+            string tsv_path = TempFile(Encoding.UTF8.GetBytes("a\tb\tc\n1\t2\t3\n4\t5\t6\n"));
+            FileContent tsv = FileLoading.LoadContent(tsv_path, false, null, Config());
+            Assert.Equal(FileType.Table, FileData.GetFileType(new FileInfo(tsv_path), tsv));
+            StdTableRow row = new StdTableRow();
+            row.Set(1, "1\t2\t3");
+            Assert.Equal("2", row.C1);
+        }
+
         private static byte[] Concat(byte[] a, byte[] b)
         {
             byte[] r = new byte[a.Length + b.Length];
