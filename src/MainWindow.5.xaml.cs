@@ -43,15 +43,9 @@ namespace Effidit
         private AutoSuggestionData auto_suggestion_data_ = new AutoSuggestionData();
         private TextPiece ime_text_piece_;
 
-        private string Fake(string name)
-        {
-            return page_content_builder_.FakeLinkPrefix + name;
-        }
-
         #region setup
         private void InitElsario()
         {
-            int ui = (int)main_config_.InterfaceLanguage;
             ElsaRioConfiguration cfg = main_config_.ElsaRioConfig;
 
             web_view_group_.ElsarioMain.browser = elsarioMainPage;
@@ -412,7 +406,6 @@ namespace Effidit
             {
                 Preferences pref = main_config_.Preferences;
                 SetTheme(pref.ui_theme == InterfaceTheme.Dark ? pref.ui_theme_light : InterfaceTheme.Dark);
-                SetInterfaceText();
             }
             else if (src == buttonCloudIme)
             {
@@ -424,7 +417,7 @@ namespace Effidit
             }
             else if (src == buttonRefresh || src == prefixExecutionButton || src == polishingExecutionButton || src == keywordExecuteButton || src == advExecuteButton)
             {
-                ExecuteElsarioTab(src != buttonRefresh);
+                ExecuteElsarioTab();
             }
             else if (src == textGenExecutionButton)
             {
@@ -456,7 +449,7 @@ namespace Effidit
         /// <summary>
         /// Runs the current assistant tab's job again on its input.
         /// </summary>
-        private void ExecuteElsarioTab(bool is_pane_input)
+        private void ExecuteElsarioTab()
         {
             switch (elsario_tab_index_)
             {
@@ -581,7 +574,7 @@ namespace Effidit
             if (handle_combobox_selection_changed_ && elsarioDomainComboBox.SelectedIndex >= 0)
             {
                 main_config_.ElsaRioConfig.SetDomainId((DomainId)elsarioDomainComboBox.SelectedIndex, elsario_tab_index_);
-                ExecuteElsarioTab(false);
+                ExecuteElsarioTab();
             }
         }
 
@@ -874,7 +867,6 @@ namespace Effidit
                 SelectElsarioTab(ElsaRioTabIndex.AutoComplete);
             }
             TextPiece text_piece = AvalonEditHelper.GetTextToAssistant(tab.text_editor, 200);
-            int ui = (int)main_config_.InterfaceLanguage;
             bool is_ir = textCompletionTabControl.SelectedIndex == 0;
             WebViewEx web_view = is_ir ? web_view_group_.PrefixIrResults : web_view_group_.PrefixGenResults;
             if (string.IsNullOrEmpty(text_piece.Str.Trim()))
@@ -1337,7 +1329,6 @@ namespace Effidit
 
         private void RunPolishing(TextPolishingArgs args)
         {
-            int ui = (int)main_config_.InterfaceLanguage;
             SelectElsarioTab(ElsaRioTabIndex.Polishing);
             rewriting_result_count_ = 0;
             SetElsarioStates();
