@@ -936,15 +936,10 @@ namespace Effidit
         {
             ArticleResult result = page.GetArticleResult();
             ArticleResultChunk chunk;
-            bool has_new = false;
+            // the result editor's TextChanged keeps the page's word count and scroll bar in step
             while ((chunk = result.NextChunk()) != null)
             {
                 page.GetTextEditor().Document.Insert(page.GetTextEditor().Document.TextLength, chunk.chunk ?? "");
-                has_new = true;
-            }
-            if (has_new)
-            {
-                page.OnTextChanged();
             }
             // a stream ends with its last chunk, or with a connection error before any chunk
             bool is_ended = result.HasAllChunks() || result.GetErrorType() == ArticleResult.ErrorType.Connection;
@@ -959,9 +954,13 @@ namespace Effidit
                     case ArticleResult.ErrorType.Busy: error = InterfaceText.Busy; break;
                     case ArticleResult.ErrorType.Other: error = InterfaceText.OtherError; break;
                 }
-                if (status_bar != null)
+                if (status_bar != null && error != null)
                 {
-                    status_bar.Text = (error != null) ? error[ui] : "";
+                    status_bar.Text = error[ui];
+                }
+                else if (status_bar != null)
+                {
+                    // the word count replaces the in-progress text, also when no chunk came
                     page.OnTextChanged();
                 }
                 if (error != null && page == streaming_result_pages_[0])
