@@ -66,6 +66,12 @@ namespace Effidit
             bt = BuildBrushTable(cs);
             color_sets_.Add(InterfaceTheme.Dark, cs);
             brush_tables_.Add(InterfaceTheme.Dark, bt);
+
+            // the menus are coloured from the light and dark sets
+            config.DefaultBackgroundColor = color_sets_[InterfaceTheme.Light].Background;
+            config.DefaultForegroundColor = color_sets_[InterfaceTheme.Light].Foreground;
+            config.DarkBackgroundColor = cs.Background;
+            config.DarkForegroundColor = cs.Foreground;
         }
 
         /// <summary>

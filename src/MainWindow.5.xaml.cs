@@ -1481,7 +1481,7 @@ namespace Effidit
             TextCompletionResponse response = new TextCompletionResponse();
             if (collection != null && collection.IsDataReady())
             {
-                foreach (TextRecord rec in collection.Search(query))
+                foreach (TextRecord rec in collection.Search(query) ?? new List<TextRecord>())
                 {
                     response.item_list.Add(new TextCompletionResItem { text = rec.str });
                 }
