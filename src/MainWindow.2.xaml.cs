@@ -613,6 +613,7 @@ namespace Effidit
                     OpenOrNewFile(paths[i]);
                 }
             }
+            ev.Handled = true;
         }
 
         private void MainTabControl_PreviewMouseRightButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs ev)

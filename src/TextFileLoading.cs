@@ -93,7 +93,7 @@ namespace Effidit
 
                 while (loaded_line_num < max_lines && loaded_lines_bin_page < max_lines_bin_page && loaded_bytes < max_bytes_one_time)
                 {
-                    int read_num = Math.Min(buf_len - buffered_num, max_bytes_one_time - loaded_bytes);
+                    int read_num = buf_len - buffered_num;
                     int cur_num = stream.Read(buf, buffered_num, read_num);
                     content.loaded_byte_num += cur_num;
                     cur_num += buffered_num;

@@ -73,12 +73,9 @@ namespace Effidit
 			{
 				tab_list_.MoveRight(selected_index);
 				SetListView(selected_index+1);
-				if(selected_index == this.current_tab_index_)
-				{
-					this.current_tab_index_ = selected_index + 1;
-					tab_list_.SelectTab(this.current_tab_index_);
-					this.main_window_.ScrollToSelectedItem();
-				}
+				// the tab list keeps the selection on the tab it was on
+				this.current_tab_index_ = tab_list_.CurrentIndex();
+				this.main_window_.ScrollToSelectedItem();
 			}
 		}
 
@@ -91,12 +88,9 @@ namespace Effidit
 			{
 				tab_list_.MoveLeft(selected_index);
 				SetListView(selected_index-1);
-				if(selected_index == this.current_tab_index_)
-				{
-					this.current_tab_index_ = selected_index - 1;
-					tab_list_.SelectTab(this.current_tab_index_);
-					this.main_window_.ScrollToSelectedItem();
-				}
+				// the tab list keeps the selection on the tab it was on
+				this.current_tab_index_ = tab_list_.CurrentIndex();
+				this.main_window_.ScrollToSelectedItem();
 			}
 		}
 

@@ -80,7 +80,38 @@ namespace Effidit.Tests
             FileContent first = FileLoading.LoadContent(path, true, null, config);
             Assert.Equal(1000, first.first_page.line_count);
 
-            // as the window's file-loading thread does: run until every page is found
+            FileLoadingTask done = PageAll(path, first, config);
+            Assert.Equal(3, done.PageList.Count);
+            FileContent last = FileLoading.LoadTextContent(path, done.PageList[2], first.encoding.Value);
+            Assert.StartsWith("line 2000\n", last.text);
+            Assert.EndsWith("line 2499\n", last.text);
+        }
+
+        [Fact]
+        public void PagesCappedByBytesEndAtLineEnds()
+        {
+            StringBuilder text = new StringBuilder();
+            for (int i = 0; i < 300; ++i)
+            {
+                text.Append('行', 150).Append('\n');
+            }
+            string path = TempFile(Encoding.UTF8.GetBytes(text.ToString()));
+            FileLoadingConfig config = Config();
+            config.MaxBytesPerPage = 20000;
+            FileContent first = FileLoading.LoadContent(path, true, null, config);
+            FileLoadingTask done = PageAll(path, first, config);
+            Assert.True(done.PageList.Count > 2);
+            foreach (FilePageSpec page in done.PageList)
+            {
+                string page_text = FileLoading.LoadTextContent(path, page, first.encoding.Value).text;
+                Assert.Equal(page.line_count * 151, page_text.Length);
+                Assert.DoesNotContain('\uFFFD', page_text);
+            }
+        }
+
+        // as the window's file-loading thread does: run until every page is found
+        private static FileLoadingTask PageAll(string path, FileContent first, FileLoadingConfig config)
+        {
             FileLoadingTaskHandler handler = new FileLoadingTaskHandler();
             FileLoadingTask task = new FileLoadingTask { FilePath = path, Encoding = first.encoding.Value, Config = config };
             task.PageList.Add(first.first_page);
@@ -92,10 +123,7 @@ namespace Effidit.Tests
                 done = handler.RetrieveDoneTask() ?? done;
             }
             Assert.True(done.IsDone);
-            Assert.Equal(3, done.PageList.Count);
-            FileContent last = FileLoading.LoadTextContent(path, done.PageList[2], first.encoding.Value);
-            Assert.StartsWith("line 2000\n", last.text);
-            Assert.EndsWith("line 2499\n", last.text);
+            return done;
         }
 
         [Fact]
