@@ -54,7 +54,6 @@ namespace ICSharpCode.AvalonEdit.Document
         private List<DocumentLine> lines_ = new List<DocumentLine>();
 
         public TextDocument() { BuildLines(); }
-        public TextDocument(string text) { text_ = text ?? ""; BuildLines(); }
 
         public event EventHandler<DocumentChangeEventArgs> Changed;
 
@@ -92,12 +91,6 @@ namespace ICSharpCode.AvalonEdit.Document
             return new TextLocation(line.LineNumber, offset - line.Offset + 1);
         }
 
-        public int GetOffset(int line, int column)
-        {
-            DocumentLine doc_line = GetLineByNumber(Math.Max(1, Math.Min(line, lines_.Count)));
-            return doc_line.Offset + Math.Max(0, Math.Min(column - 1, doc_line.Length));
-        }
-
         public string GetText(int offset, int length)
         {
             CheckOffset(offset);
@@ -106,8 +99,6 @@ namespace ICSharpCode.AvalonEdit.Document
         }
 
         public void Insert(int offset, string text) { Replace(offset, 0, text); }
-
-        public void Remove(int offset, int length) { Replace(offset, length, ""); }
 
         public void Replace(int offset, int length, string text)
         {

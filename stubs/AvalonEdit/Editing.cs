@@ -4,6 +4,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Rendering;
 
@@ -19,6 +20,17 @@ namespace ICSharpCode.AvalonEdit.Editing
             AcceptsReturn = true;
             AcceptsTab = true;
             BorderThickness = new Thickness(0);
+            // a found text stays marked while a dialog has the focus
+            IsInactiveSelectionHighlightEnabled = true;
+            // with nothing selected, Ctrl+C goes on to the window's copy, which copies the line
+            CommandManager.AddPreviewCanExecuteHandler(this, (s, e) =>
+            {
+                if (e.Command == ApplicationCommands.Copy && SelectionLength == 0)
+                {
+                    e.ContinueRouting = true;
+                    e.Handled = true;
+                }
+            });
             Caret = new Caret(this);
             Selection = new SimpleSelection(this);
             TextView = new TextView(this);
@@ -82,7 +94,8 @@ namespace ICSharpCode.AvalonEdit.Editing
                 }
                 else
                 {
-                    Select(Shift(caret, e), 0);
+                    // text inserted at the caret puts the caret after it
+                    Select((caret == e.Offset && e.RemovedLength == 0) ? caret + e.InsertedText.Length : Shift(caret, e), 0);
                 }
             }
             TextView.Redraw();
@@ -148,7 +161,6 @@ namespace ICSharpCode.AvalonEdit.Editing
         public TextLocation Location { get { return area_.Document.GetLocation(Math.Min(Offset, area_.Document.TextLength)); } }
         public TextViewPosition Position { get { return new TextViewPosition(Location); } }
         public int Line { get { return Location.Line; } }
-        public int Column { get { return Location.Column; } }
 
         public void BringCaretToView()
         {

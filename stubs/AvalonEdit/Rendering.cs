@@ -1,6 +1,7 @@
 // Stand-in for the AvalonEdit editor control (not served by any registry here): the view.
-// TextView hosts the text area and answers geometry questions from it. Line transformers are kept
-// and run over the visible lines, but their colours are not painted (a renderer is not rebuilt).
+// TextView hosts the text area and answers geometry questions from it. Above the text box, a layer
+// that takes no input draws what the line transformers set for the visible lines (backgrounds,
+// underlines) and the marks of the view options (tabs, line ends, control characters).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -11,18 +12,22 @@ using ICSharpCode.AvalonEdit.Editing;
 
 namespace ICSharpCode.AvalonEdit.Rendering
 {
-    public enum VisualYPosition { LineTop, TextTop, LineBottom, LineMiddle, TextMiddle, Baseline }
+    public enum VisualYPosition { LineTop, TextTop, LineBottom }
 
     public class TextView : FrameworkElement
     {
         private readonly TextArea area_;
         private readonly ObservableCollection<IVisualLineTransformer> line_transformers_;
+        private readonly MarkLayer marks_;
+        private TextEditorOptions options_;
 
         internal TextView(TextArea area)
         {
             area_ = area;
             AddVisualChild(area);
             AddLogicalChild(area);
+            marks_ = new MarkLayer(this);
+            AddVisualChild(marks_);
             // two slots that the program fills by index (error marks, suggestion marks)
             line_transformers_ = new ObservableCollection<IVisualLineTransformer> { null, null };
             line_transformers_.CollectionChanged += (s, e) => Redraw();
@@ -31,6 +36,21 @@ namespace ICSharpCode.AvalonEdit.Rendering
         public event EventHandler ScrollOffsetChanged;
 
         public IList<IVisualLineTransformer> LineTransformers { get { return line_transformers_; } }
+
+        internal TextEditorOptions Options
+        {
+            get { return options_; }
+            set
+            {
+                if (options_ != null)
+                    options_.Changed -= OnOptionsChanged;
+                options_ = value;
+                options_.Changed += OnOptionsChanged;
+                Redraw();
+            }
+        }
+
+        private void OnOptionsChanged(object sender, EventArgs e) { Redraw(); }
         public Vector ScrollOffset { get { return new Vector(area_.HorizontalOffset, area_.VerticalOffset); } }
         public double VerticalOffset { get { return area_.VerticalOffset; } }
         public double DefaultLineHeight { get { return area_.FontSize * area_.FontFamily.LineSpacing; } }
@@ -67,32 +87,104 @@ namespace ICSharpCode.AvalonEdit.Rendering
             Rect rect = area_.GetRectFromCharacterIndex(Math.Min(offset, area_.Document.TextLength));
             if (rect.IsEmpty)
                 return new Point(0, 0);
-            double y = (y_position == VisualYPosition.LineTop || y_position == VisualYPosition.TextTop) ? rect.Top
-                : (y_position == VisualYPosition.LineBottom ? rect.Bottom : (rect.Top + rect.Bottom) / 2);
+            double y = (y_position == VisualYPosition.LineBottom) ? rect.Bottom : rect.Top;
             return new Point(rect.Left, y) + ScrollOffset;
         }
 
-        /// <summary>Runs the line transformers over the lines in view.</summary>
+        /// <summary>The marks are drawn anew at the next render.</summary>
         internal void Redraw()
         {
-            if (line_transformers_ == null)
-                return;
+            marks_?.InvalidateVisual();
+        }
+
+        /// <summary>Runs the line transformers over the lines in view and draws what they set.</summary>
+        private void DrawMarks(DrawingContext dc)
+        {
             TextDocument doc = area_.Document;
-            int first_char = Math.Max(0, area_.GetCharacterIndexFromLineIndex(Math.Max(0, area_.GetFirstVisibleLineIndex())));
-            int last_char = area_.GetLastVisibleLineIndex() < 0 ? doc.TextLength
-                : Math.Min(doc.TextLength, area_.GetCharacterIndexFromLineIndex(area_.GetLastVisibleLineIndex()));
-            int first_line = doc.GetLineByOffset(Math.Min(first_char, doc.TextLength)).LineNumber;
-            int last_line = doc.GetLineByOffset(Math.Max(0, last_char)).LineNumber;
-            foreach (IVisualLineTransformer transformer in line_transformers_)
+            int first_index = area_.GetFirstVisibleLineIndex(), last_index = area_.GetLastVisibleLineIndex();
+            if (first_index < 0 || last_index < 0)
+                return;
+            int first_line = doc.GetLineByOffset(Math.Min(doc.TextLength, area_.GetCharacterIndexFromLineIndex(first_index))).LineNumber;
+            int last_line = doc.GetLineByOffset(Math.Min(doc.TextLength, area_.GetCharacterIndexFromLineIndex(last_index))).LineNumber;
+            for (int n = first_line; n <= last_line; ++n)
             {
-                if (transformer == null)
-                    continue;
-                for (int n = first_line; n <= last_line; ++n)
+                VisualLine line = new VisualLine(this, doc.GetLineByNumber(n));
+                foreach (IVisualLineTransformer transformer in line_transformers_)
                 {
-                    VisualLine line = new VisualLine(this, doc.GetLineByNumber(n));
-                    transformer.Transform(new TextRunConstructionContext(doc, line), line.Elements);
+                    transformer?.Transform(new TextRunConstructionContext(doc, line), line.Elements);
+                }
+                foreach (VisualLineElement element in line.Elements)
+                {
+                    VisualLineElementTextRunProperties props = element.TextRunProperties;
+                    Pen underline = null;
+                    if (props.TextDecorations != null && props.TextDecorations.Count > 0)
+                    {
+                        Pen pen = props.TextDecorations[0].Pen;
+                        underline = new Pen((pen != null) ? pen.Brush : (props.ForegroundBrush ?? area_.Foreground), 1.5);
+                    }
+                    foreach (Rect rect in SpanRects(element.Offset, element.Length))
+                    {
+                        if (props.BackgroundBrush != null)
+                        {
+                            // above the text, so the text shows through
+                            dc.PushOpacity(0.5);
+                            dc.DrawRectangle(props.BackgroundBrush, null, rect);
+                            dc.Pop();
+                        }
+                        if (underline != null)
+                            dc.DrawLine(underline, rect.BottomLeft, rect.BottomRight);
+                    }
+                }
+                DrawOptionMarks(dc, line.FirstDocumentLine);
+            }
+        }
+
+        /// <summary>A mark on each tab and line end, and a box around each control character.</summary>
+        private void DrawOptionMarks(DrawingContext dc, DocumentLine line)
+        {
+            if (options_ == null)
+                return;
+            string text = area_.Document.GetText(line.Offset, line.Length);
+            for (int i = 0; i < text.Length; ++i)
+            {
+                if (text[i] == '\t' && options_.ShowTabs)
+                    DrawMark(dc, "\u2192", line.Offset + i);
+                else if (text[i] != '\t' && char.IsControl(text[i]) && options_.ShowBoxForControlCharacters)
+                {
+                    foreach (Rect rect in SpanRects(line.Offset + i, 1))
+                        dc.DrawRectangle(null, new Pen(Brushes.Gray, 1), new Rect(rect.X, rect.Y, Math.Max(rect.Width, area_.FontSize / 2), rect.Height));
                 }
             }
+            if (options_.ShowEndOfLine && line.DelimiterLength > 0)
+                DrawMark(dc, "\u00B6", line.EndOffset);
+        }
+
+        private void DrawMark(DrawingContext dc, string mark, int offset)
+        {
+            Rect rect = area_.GetRectFromCharacterIndex(offset);
+            if (!rect.IsEmpty)
+                dc.DrawText(LineNumberMargin.Format(area_, this, mark), rect.TopLeft);
+        }
+
+        /// <summary>The rectangles of a span in the text box, one for each row it takes.</summary>
+        private IEnumerable<Rect> SpanRects(int offset, int length)
+        {
+            Rect row = Rect.Empty;
+            for (int i = offset; i < offset + length; ++i)
+            {
+                Rect left = area_.GetRectFromCharacterIndex(i), right = area_.GetRectFromCharacterIndex(i, true);
+                if (left.IsEmpty || right.IsEmpty)
+                    continue;
+                Rect character = new Rect(left.TopLeft, right.BottomRight);
+                if (!row.IsEmpty && Math.Abs(row.Top - character.Top) > 0.5)
+                {
+                    yield return row;
+                    row = Rect.Empty;
+                }
+                row.Union(character);
+            }
+            if (!row.IsEmpty)
+                yield return row;
         }
 
         internal void OnScrollOffsetChanged()
@@ -101,11 +193,31 @@ namespace ICSharpCode.AvalonEdit.Rendering
             ScrollOffsetChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        protected override int VisualChildrenCount { get { return 1; } }
-        protected override Visual GetVisualChild(int index) { return area_; }
+        protected override int VisualChildrenCount { get { return 2; } }
+        protected override Visual GetVisualChild(int index) { return (index == 0) ? area_ : marks_; }
         protected override System.Collections.IEnumerator LogicalChildren { get { yield return area_; } }
-        protected override Size MeasureOverride(Size available) { area_.Measure(available); return area_.DesiredSize; }
-        protected override Size ArrangeOverride(Size final_size) { area_.Arrange(new Rect(final_size)); return final_size; }
+        protected override Size MeasureOverride(Size available) { area_.Measure(available); marks_.Measure(available); return area_.DesiredSize; }
+        protected override Size ArrangeOverride(Size final_size)
+        {
+            area_.Arrange(new Rect(final_size));
+            marks_.Arrange(new Rect(final_size));
+            return final_size;
+        }
+
+        /// <summary>The layer above the text box; it takes no input.</summary>
+        private sealed class MarkLayer : FrameworkElement
+        {
+            private readonly TextView view_;
+
+            internal MarkLayer(TextView view)
+            {
+                view_ = view;
+                IsHitTestVisible = false;
+                ClipToBounds = true;
+            }
+
+            protected override void OnRender(DrawingContext dc) { view_.DrawMarks(dc); }
+        }
     }
 
     /// <summary>A document line as shown in the view; a visual column is a character of the line.</summary>
@@ -143,7 +255,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
         public VisualLineElementTextRunProperties TextRunProperties { get; } = new VisualLineElementTextRunProperties();
     }
 
-    /// <summary>The look asked for a line part (kept, not painted).</summary>
+    /// <summary>The look asked for a line part.</summary>
     public sealed class VisualLineElementTextRunProperties
     {
         public Brush ForegroundBrush { get; private set; }
@@ -223,16 +335,17 @@ namespace ICSharpCode.AvalonEdit.Rendering
 
         internal void Refresh() { InvalidateMeasure(); InvalidateVisual(); }
 
-        private FormattedText Format(string text)
+        /// <summary>Text in the area's font, in grey.</summary>
+        internal static FormattedText Format(TextArea area, Visual visual, string text)
         {
             return new FormattedText(text, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
-                new Typeface(area_.FontFamily, area_.FontStyle, area_.FontWeight, area_.FontStretch),
-                area_.FontSize, Brushes.Gray, VisualTreeHelper.GetDpi(this).PixelsPerDip);
+                new Typeface(area.FontFamily, area.FontStyle, area.FontWeight, area.FontStretch),
+                area.FontSize, Brushes.Gray, VisualTreeHelper.GetDpi(visual).PixelsPerDip);
         }
 
         protected override Size MeasureOverride(Size available)
         {
-            return new Size(Format(area_.Document.LineCount.ToString()).Width + 8, 0);
+            return new Size(Format(area_, this, area_.Document.LineCount.ToString()).Width + 8, 0);
         }
 
         protected override void OnRender(DrawingContext dc)
@@ -245,7 +358,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
                     continue;
                 if (rect.Top > ActualHeight)
                     break;
-                FormattedText number = Format(line.LineNumber.ToString());
+                FormattedText number = Format(area_, this, line.LineNumber.ToString());
                 dc.DrawText(number, new Point(ActualWidth - 4 - number.Width, rect.Top));
             }
         }

@@ -21,16 +21,25 @@ namespace ICSharpCode.AvalonEdit
         public int Column { get; }
     }
 
-    /// <summary>Display options; kept for the program, which sets them (the stand-in does not draw them).</summary>
+    /// <summary>Display options; the view draws the marks for tabs, line ends and control characters.</summary>
     public class TextEditorOptions
     {
+        private bool show_end_of_line_, show_tabs_, show_box_for_control_characters_ = true;
+
+        /// <summary>Raised when a mark the view draws is turned on or off.</summary>
+        internal event EventHandler Changed;
+
         public bool InheritWordWrapIndentation { get; set; } = true;
         public double WordWrapIndentation { get; set; }
         public bool ShowColumnRuler { get; set; }
-        public bool ShowEndOfLine { get; set; }
-        public bool ShowTabs { get; set; }
+        public bool ShowEndOfLine { get { return show_end_of_line_; } set { show_end_of_line_ = value; Changed?.Invoke(this, EventArgs.Empty); } }
+        public bool ShowTabs { get { return show_tabs_; } set { show_tabs_ = value; Changed?.Invoke(this, EventArgs.Empty); } }
         public bool ShowSpaces { get; set; }
-        public bool ShowBoxForControlCharacters { get; set; } = true;
+        public bool ShowBoxForControlCharacters
+        {
+            get { return show_box_for_control_characters_; }
+            set { show_box_for_control_characters_ = value; Changed?.Invoke(this, EventArgs.Empty); }
+        }
     }
 
     public class TextEditor : Control
@@ -63,7 +72,11 @@ namespace ICSharpCode.AvalonEdit
         public event EventHandler TextChanged;
 
         public TextArea TextArea { get; }
-        public TextEditorOptions Options { get; set; }
+        public TextEditorOptions Options
+        {
+            get { return TextArea.TextView.Options; }
+            set { TextArea.TextView.Options = value; }
+        }
 
         public TextDocument Document
         {
@@ -120,8 +133,6 @@ namespace ICSharpCode.AvalonEdit
             get { return TextArea.HorizontalScrollBarVisibility; }
             set { TextArea.HorizontalScrollBarVisibility = value; }
         }
-        public bool CanUndo { get { return TextArea.CanUndo; } }
-        public bool CanRedo { get { return TextArea.CanRedo; } }
 
         public void Select(int start, int length) { TextArea.Select(start, length); }
         public void SelectAll() { TextArea.SelectAll(); }
