@@ -200,8 +200,13 @@ namespace Effidit
         public int tab_index_k2w;
         public int tab_index_k2s;
 
-        /// <summary>The domain chosen in the writing assistant setup.</summary>
-        public DomainId domain;
+        /// <summary>The domain chosen in the writing assistant setup: the one every request reads.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public DomainId domain
+        {
+            get { return domain_completion; }
+            set { domain_completion = value; domain_k2s = value; domain_k2d = value; }
+        }
         public DomainId domain_completion;
 
         public DomainId domain_k2s;

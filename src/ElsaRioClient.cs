@@ -255,7 +255,7 @@ namespace Effidit
             else if (req.keyword_array != null)
             {
                 res_str = ProcessRequest(req.fn, req.keyword_array, 
-                                         req.target_lang, req.domain, req.top_k);
+                                         req.target_lang, req.domain, req.top_k, req.style, req.len);
             }
             else
             {
@@ -858,12 +858,15 @@ namespace Effidit
             return response_str;
         }
 
-        public string ProcessRequest(string fn, string[] keyword_array, string target_lang = "zh", string domain = "general", int k = 10)
+        public string ProcessRequest(string fn, string[] keyword_array, string target_lang = "zh", string domain = "general", int k = 10,
+            string style = null, int len = 60)
         {
             ElsaRioRequest req = new ElsaRioRequest();
             req.header.fn = fn;
             req.header.domain = domain;
+            req.header.style = style;
             req.header.uuid = pref_.uuid;
+            req.len = len;
 
             // Null or empty keywords are skipped, so the request may carry no segments.
             foreach (string keyword in keyword_array)

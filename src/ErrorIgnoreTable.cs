@@ -24,8 +24,9 @@ namespace Effidit
 				return false;
 
 			var item = (ErrorIgnoreItem)obj;
+			// a null target is saved as "", so the two are the same target
 			return offset == item.offset && len == item.len && type == item.type
-				   && string.Equals(this.target, item.target);
+				   && string.Equals(this.target ?? "", item.target ?? "");
 		}
 
 		public override int GetHashCode()
@@ -34,7 +35,7 @@ namespace Effidit
 			{
 				// Wrapping is allowed in unchecked, so large offsets overflow quietly instead of
 				// throwing.
-				return 912673*offset + 9409*len + 97*type + (target == null ? 0 : target.GetHashCode());
+				return 912673*offset + 9409*len + 97*type + (string.IsNullOrEmpty(target) ? 0 : target.GetHashCode());
 			}
 		}
 	};
@@ -72,8 +73,7 @@ namespace Effidit
 				writer.Write(item.offset);
 				writer.Write(item.len);
 				writer.Write(item.type);
-				// A null target is written as an empty string, so after a reload it no longer
-				// equals an item whose target is null.
+				// A null target is written as an empty string.
 				var target = item.target == null ? "" : item.target;
 				writer.Write(target);
 				// The sentence time is written once per item, and Read keeps the last one, so the

@@ -284,8 +284,8 @@ namespace Effidit
             handle_combobox_selection_changed_ = old_handle;
             keyword_query_row_.Visibility = (elsario_tab_index_ == ElsaRioTabIndex.K2X || elsario_tab_index_ == ElsaRioTabIndex.DocSearch)
                 ? Visibility.Visible : Visibility.Collapsed;
-            feedbackPanel.Visibility = (elsario_tab_index_ == ElsaRioTabIndex.Home || elsario_tab_index_ == ElsaRioTabIndex.TextGeneration)
-                ? Visibility.Collapsed : Visibility.Visible;
+            feedbackPanel.Visibility = (elsario_tab_index_ == ElsaRioTabIndex.Home || elsario_tab_index_ == ElsaRioTabIndex.TextGeneration
+                || elsario_tab_index_ == ElsaRioTabIndex.ErrorCorrection) ? Visibility.Collapsed : Visibility.Visible;
 
             // text completion: the style only matters for AI generation
             sentenceIrOptionsGrid.Visibility = (textCompletionTabControl.SelectedIndex == 1) ? Visibility.Visible : Visibility.Collapsed;
@@ -377,6 +377,10 @@ namespace Effidit
                 ShowAssistantPane(true);
             }
             SetElsarioStates();
+            if (tab_index == ElsaRioTabIndex.ErrorCorrection)
+            {
+                RefreshErrorUnderlines();
+            }
         }
         #endregion
 
@@ -726,7 +730,7 @@ namespace Effidit
                 WebViewEx web_view = FindWebView(sender as WebBrowser);
                 if (int.TryParse(parts[1], out res_id) && int.TryParse(parts[2], out item_no) && web_view != null && web_view.data != null)
                 {
-                    string text = ResultItemText(web_view.data.TaskResponse, (EffiditResId)res_id, item_no - 1);
+                    string text = ResultItemText(web_view.data.TaskResponse, (EffiditResId)res_id, item_no - 1, parts[0] == "add");
                     if (text == null)
                     {
                         return;
@@ -782,9 +786,10 @@ namespace Effidit
         }
 
         /// <summary>
-        /// The text of the n-th item of a shown result, as the copy_ and add_ links address it.
+        /// The text of the n-th item of a shown result, as the copy_ and add_ links address it; an
+        /// add leaves out the part of a completion already typed (prefix_pos).
         /// </summary>
-        private static string ResultItemText(TaskResponse task_response, EffiditResId res_id, int idx)
+        private static string ResultItemText(TaskResponse task_response, EffiditResId res_id, int idx, bool is_add)
         {
             ElsaRioResponse res = (task_response != null) ? task_response.response : null;
             TextCompletionResponse completion = res as TextCompletionResponse;
@@ -792,7 +797,9 @@ namespace Effidit
             TextPolishResponse polish = res as TextPolishResponse;
             if (completion != null && idx >= 0 && idx < completion.item_list.Count)
             {
-                return completion.item_list[idx].text;
+                TextCompletionResItem item = completion.item_list[idx];
+                bool has_prefix = is_add && item.text != null && item.prefix_pos != null && item.prefix_pos.Count > 1;
+                return has_prefix ? item.text.Substring(Math.Min(item.prefix_pos[1], item.text.Length)) : item.text;
             }
             if (cross_lang != null && idx >= 0 && idx < cross_lang.item_list.Count && cross_lang.item_list[idx].en_text != null)
             {
@@ -968,6 +975,12 @@ namespace Effidit
                     textGenPane.Visibility = Visibility.Visible;
                     page_content_builder_.DisplaySimpleText(textGenPage, error[ui]);
                 }
+                else if (error != null)
+                {
+                    // the rewriting stream has no status bar: its result editor says what failed
+                    TextDocument doc = page.GetTextEditor().Document;
+                    doc.Insert(doc.TextLength, (doc.TextLength > 0 ? "\n" : "") + error[ui]);
+                }
             }
         }
         #endregion
@@ -1042,6 +1055,9 @@ namespace Effidit
                 tab.error_detection_data.is_in_progress = false;
                 tab.error_detection_data.has_manually_started = false;
                 error_task_table_.Clear();
+                // what was found goes too, so nothing is marked until detection starts again
+                tab.error_detection_data.error_table = new TextErrorTable();
+                tab.error_detection_data.completed_sentence_map.Clear();
                 tab.error_detection_data.error_lines = new Dictionary<int, List<ErrorItemHit>>();
                 tab.error_detection_data.error_list = new List<RefinedErrorItem>();
                 ErrorCorrection.ShowErrors(tab.text_editor, tab.error_detection_data.error_lines, false);
@@ -1052,7 +1068,8 @@ namespace Effidit
         private void HandleErrorResponse(TaskResponse res)
         {
             MainTabItem tab = main_tabs_.CurrentTab();
-            if (tab == null || res.request == null || res.request.tab_sid != tab.file_data.internal_name)
+            // a reply that comes after a stop is dropped
+            if (tab == null || res.request == null || res.request.tab_sid != tab.file_data.internal_name || !tab.error_detection_data.is_in_progress)
             {
                 return;
             }
@@ -1155,7 +1172,7 @@ namespace Effidit
             }
             else if (hit.item.GetActionType() == (int)ErrorActionType.InsertAction && hit.pos.Length() > 0)
             {
-                target = tab.text_editor.Document.GetText(line.Offset + hit.pos.start, hit.pos.Length()) + target;
+                target = target + tab.text_editor.Document.GetText(line.Offset + hit.pos.start, hit.pos.Length());
             }
             tab.text_editor.Document.Replace(line.Offset + hit.pos.start, hit.pos.Length(), target);
             RefreshErrorUnderlines();
@@ -1340,7 +1357,7 @@ namespace Effidit
             }
             if (args.is_from_main_editor)
             {
-                inputSentenceTextBox.Text = args.seg.str;
+                inputSentenceTextBox.Text = args.seg.str.Substring(args.seg.offset, args.seg.len);
             }
             string[] waiting = (args.type_id == PolishingTypeId.Expansion) ? InterfaceText.TextExpansionInProgress
                 : ((args.type_id == PolishingTypeId.Summarization) ? InterfaceText.TextSummarizationInProgress : InterfaceText.TextPolishingInProgress);
@@ -1806,6 +1823,10 @@ namespace Effidit
                 if (editor == CurrentEditor())
                 {
                     SetStatusBar();
+                    if (elsario_tab_index_ == ElsaRioTabIndex.Home)
+                    {
+                        ShowInstantTips();
+                    }
                 }
             };
             editor.TextArea.TextView.ScrollOffsetChanged += (s, e) =>
@@ -1829,6 +1850,11 @@ namespace Effidit
             tab.has_new_for_preview = true;
             tab.error_detection_data.has_new_text_changes = true;
             tab.error_detection_data.counter_for_restart = 0;
+            if (!main_config_.ElsaRioConfig.enable_auto_error_detection && tab.error_detection_data.has_manually_started)
+            {
+                // the marks follow the text before adopt or ignore uses them
+                RefreshErrorUnderlines();
+            }
             if (was_changed != tab.has_new_changes)
             {
                 UpdateTabHeader(main_tabs_.CurrentIndex());

@@ -253,8 +253,8 @@ namespace Effidit {
     }
 
     /// <summary>
-    /// Returns the record as it was before the change when its text keeps the same key; when the
-    /// key changes, the new record is not indexed by tag.
+    /// Returns the record as it was before the change when its text keeps the same key; the tag
+    /// index follows the change.
     /// </summary>
     public TextRecord Update(UInt64 text_key, TextRecord rec) {
       if (!IsDataReady()) {
@@ -384,6 +384,7 @@ namespace Effidit {
           data_.Remove(text_key);
           data_.Add(new_key, new_rec);
         }
+        BuildIndexInner();
       }
       return r1;
     }

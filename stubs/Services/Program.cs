@@ -125,7 +125,7 @@ namespace Effidit.Services
             {
                 case "text_polish":
                 {
-                    string text = Seg(req, 0), prompt = Seg(req, 1);
+                    string text = Span(req), prompt = Seg(req, 1);
                     if (style == "m2a" || style == "a2m")
                         return new JsonObject { ["rewriting_list"] = Items(new[] { Classical(text, style == "m2a") }, null) };
                     return new JsonObject {
@@ -135,7 +135,7 @@ namespace Effidit.Services
                 }
                 case "rewriting_and_expansion":
                 {
-                    string text = Seg(req, 0), prompt = Seg(req, 1);
+                    string text = Span(req), prompt = Seg(req, 1);
                     JsonArray list = new JsonArray();
                     if (style == "m2a" || style == "a2m")
                         list = Items(new[] { Classical(text, style == "m2a") }, "rewriting");
@@ -146,7 +146,7 @@ namespace Effidit.Services
                     return new JsonObject { ["item_list"] = list };
                 }
                 case "summary":
-                    return new JsonObject { ["summary"] = Summarize(Seg(req, 0)) };
+                    return new JsonObject { ["summary"] = Summarize(Span(req)) };
                 case "poetry":
                     return new JsonObject { ["item_list"] = Poetry(req) };
                 case "couplet":
@@ -195,6 +195,17 @@ namespace Effidit.Services
         {
             var segments = Segments(req);
             return index < segments.Count ? segments[index].str ?? "" : "";
+        }
+
+        /// <summary>The part of the first segment that its offset and len mark (the selection).</summary>
+        private static string Span(JsonObject req)
+        {
+            JsonArray segments = (JsonArray)req["segment_list"];
+            if (segments == null || segments.Count == 0)
+                return "";
+            string str = (string)segments[0]["str"] ?? "";
+            int offset = Math.Min(str.Length, Math.Max(0, (int?)segments[0]["offset"] ?? 0));
+            return str.Substring(offset, Math.Min(str.Length - offset, Math.Max(0, (int?)segments[0]["len"] ?? 0)));
         }
 
         private static List<(string str, string status, int type)> Segments(JsonObject req)
@@ -393,14 +404,22 @@ namespace Effidit.Services
             return items;
         }
 
+        /// <summary>
+        /// Sentences with the keywords, in the target language the request names (known words are
+        /// translated); style "generation" makes new sentences, and none is longer than len.
+        /// </summary>
         private static JsonArray KeywordSentences(JsonObject req)
         {
-            List<string> keys = Segments(req).Select(s => s.str).ToList();
-            bool zh = keys.Any(IsZh);
-            string[] patterns = zh ? new[] { "{0}是我们关注的重点。", "关于{0}，已有许多研究。", "{0}和生活息息相关。" }
-                                   : new[] { "{0} is what we focus on.", "Much has been written about {0}.", "{0} matters in everyday life." };
+            bool zh = (string)req["target_lang"] != "en";
+            Dictionary<string, string> dictionary = zh ? EnToZh : ZhToEn;
+            List<string> keys = Segments(req).Select(s => dictionary.TryGetValue(s.str.ToLowerInvariant(), out string word) ? word : s.str).ToList();
+            int len = (int?)req["len"] ?? 60;
+            string[] patterns = (string)req["header"]?["style"] == "generation"
+                ? (zh ? new[] { "我们从{0}写起。", "{0}让文字更加生动。" } : new[] { "Let us write about {0}.", "{0} makes the text vivid." })
+                : (zh ? new[] { "{0}是我们关注的重点。", "关于{0}，已有许多研究。", "{0}和生活息息相关。" }
+                      : new[] { "{0} is what we focus on.", "Much has been written about {0}.", "{0} matters in everyday life." });
             string joined = string.Join(zh ? "与" : " and ", keys);
-            return new JsonArray(patterns.Select(p => string.Format(p, joined)).Select(t => (JsonNode)new JsonObject {
+            return new JsonArray(patterns.Select(p => string.Format(p, joined)).Select(t => t.Length > len ? t.Substring(0, len) : t).Select(t => (JsonNode)new JsonObject {
                 ["text"] = t, ["highlights"] = Highlight(t, keys),
                 ["source"] = new JsonObject { ["domain"] = "127.0.0.1", ["title"] = joined, ["url"] = "" } }).ToArray());
         }

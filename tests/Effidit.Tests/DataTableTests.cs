@@ -20,7 +20,11 @@ namespace Effidit.Tests
         public void OwnTextLibrarySavesAndReadsBackByTag()
         {
             string dir = NewDir();
-            TextCollection texts = new TextCollection(true);
+            // an add before the data is ready is ignored, one after it counts
+            TextCollection texts = new TextCollection();
+            texts.Add(new TextRecord { str = "x", tags = "#1" });
+            Assert.Equal(0, texts.Size());
+            texts.SetDataReady(true);
             texts.Add(TextCollection.ExampleSentences_Zh());
             texts.Add(new TextRecord { str = "Best regards", remarks = "mail", tags = "#7;closing" });
             Assert.True(texts.Save(dir, "my_text.dat"));
@@ -35,6 +39,12 @@ namespace Effidit.Tests
             Assert.NotEmpty(loaded.FindByTag("#0"));
             Assert.Null(loaded.FindByTag("#8"));
 
+            // a tag changed in the manager is found at once
+            TextRecord changed = new TextRecord { str = "Best regards", remarks = "mail", tags = "#9" };
+            loaded.Update(StringUtil.TextKey("Best regards"), changed);
+            Assert.Equal("Best regards", Assert.Single(loaded.FindByTag("#9")).str);
+            Assert.Null(loaded.FindByTag("#7"));
+
             // a second save keeps the earlier file as a fallback, and the newest data wins
             loaded.Add(new TextRecord { str = "See you", tags = "#8" });
             Assert.True(loaded.Save(dir, "my_text.dat"));
@@ -44,23 +54,14 @@ namespace Effidit.Tests
         }
 
         [Fact]
-        public void TablesIgnoreAddsUntilTheirDataIsReady()
-        {
-            TextCollection texts = new TextCollection();
-            texts.Add(new TextRecord { str = "x", tags = "#1" });
-            Assert.Equal(0, texts.Size());
-            ManagedWordTable words = new ManagedWordTable();
-            words.Add(new ManagedWord { str = "Effidit" });
-            Assert.Equal(0, words.Size());
-        }
-
-        [Fact]
         public void IgnoredErrorsSaveAndReadBack()
         {
             string dir = NewDir();
             ErrorIgnoreTable table = new ErrorIgnoreTable(true);
             ErrorIgnoreItem item = new ErrorIgnoreItem { offset = 2, len = 1, type = (int)ErrorActionType.ReplaceAction, target = "的" };
             table.Add("我们地家", item);
+            // an ignored deletion has no target
+            table.Add("我们地家", new ErrorIgnoreItem { offset = 0, len = 1, type = (int)ErrorActionType.DeleteAction });
             Assert.True(table.Save(dir, "error_ignore.dat"));
 
             ErrorIgnoreTable loaded = new ErrorIgnoreTable(true);
@@ -68,13 +69,17 @@ namespace Effidit.Tests
             ulong key = StringUtil.TextKey("我们地家");
             Assert.True(loaded.Find(key, new ErrorIgnoreItem { offset = 2, len = 1, type = (int)ErrorActionType.ReplaceAction, target = "的" }));
             Assert.False(loaded.Find(key, new ErrorIgnoreItem { offset = 3, len = 1, type = (int)ErrorActionType.ReplaceAction, target = "的" }));
+            Assert.True(loaded.Find(key, new ErrorIgnoreItem { offset = 0, len = 1, type = (int)ErrorActionType.DeleteAction, target = null }));
         }
 
         [Fact]
         public void OwnWordsSaveAndSearchCaseInsensitively()
         {
             string dir = NewDir();
-            ManagedWordTable words = new ManagedWordTable(true);
+            ManagedWordTable words = new ManagedWordTable();
+            words.Add(new ManagedWord { str = "x" });
+            Assert.Equal(0, words.Size());
+            words.SetDataReady(true);
             words.Add(new List<ManagedWord> { new ManagedWord { str = "Effidit" }, new ManagedWord { str = "EFFIDIT" }, new ManagedWord { str = "AvalonEdit" } });
             Assert.Equal(2, words.Size());
             Assert.True(words.Save(dir, "words.dat"));

@@ -29,7 +29,8 @@ namespace Effidit.Tests
         [Fact]
         public void PolishingReturnsRewritesAndExpansions()
         {
-            Segment seg = new Segment { str = "This is a very good idea, we begin today.", offset = 0, len = 41 };
+            // the selection inside its context is what gets rewritten
+            Segment seg = new Segment { str = "Note. This is a very good idea, we begin today.", offset = 6, len = 41 };
             TextPolishResponseEx res = client_.ProcessPolishingRequest(new TextPolishingArgs { seg = seg, type_id = PolishingTypeId.StdRewriting, is_from_main_editor = true });
             Assert.Null(res.error_message);
             Assert.Contains(res.res.rewriting_list, item => item.text == "This is a really fine idea, we start today.");
@@ -40,7 +41,7 @@ namespace Effidit.Tests
             Assert.Equal(0, panel.res.RewritingCount());
             Assert.Equal(1, panel.res.ExpansionCount());
 
-            TextPolishResponseEx summary = client_.ProcessPolishingRequest(new TextPolishingArgs { seg = new Segment { str = "One. Two." }, type_id = PolishingTypeId.Summarization });
+            TextPolishResponseEx summary = client_.ProcessPolishingRequest(new TextPolishingArgs { seg = new Segment { str = "One. Two.", len = 9 }, type_id = PolishingTypeId.Summarization });
             Assert.Equal("One.", summary.res.rewriting_list[0].text);
 
             // classical conversion is skipped on the client for text that is not Chinese
@@ -128,8 +129,12 @@ namespace Effidit.Tests
             Assert.Equal("A study of rain and soil", doc.title.str);
             Assert.Equal(new List<int> { 11, 15 }, doc.title.highlights[0]);
 
-            TaskResponse sentences = Run(new StdTaskRequest { fn = "k2s", keyword_array = new[] { "rain" } }, ElsarioResponseType.TextCompletion);
+            TaskResponse sentences = Run(new StdTaskRequest { fn = "k2s", keyword_array = new[] { "rain" }, target_lang = "en", len = 60 }, ElsarioResponseType.TextCompletion);
             Assert.All(Assert.IsType<TextCompletionResponse>(sentences.response).item_list, item => Assert.Contains("rain", item.text));
+
+            // the AI-generation tab's style and the length option reach the service
+            TaskResponse generated = Run(new StdTaskRequest { fn = "k2s", keyword_array = new[] { "书" }, target_lang = "en", style = "generation", len = 20 }, ElsarioResponseType.TextCompletion);
+            Assert.Equal("Let us write about b", Assert.IsType<TextCompletionResponse>(generated.response).item_list[0].text);
         }
 
         [Fact]
