@@ -103,6 +103,8 @@ namespace Effidit
             {
                 adjustment_data.Load(adjustment_path);
             }
+            // the choices not yet merged into adjustment.dat
+            adjustment_data.AppendFromFile(elsario_data_.ime.UpdateDir.FullName + "/delta.dat");
             elsario_data_.ime.adjustment_data = adjustment_data;
 
             buttonElsarioHome.Content = Row(imageInstant, textBlockInstant);
@@ -1689,7 +1691,8 @@ namespace Effidit
         private void RequestImeCandidates(MainTabItem tab)
         {
             CloudImeConfig ime = main_config_.ElsaRioConfig.ime;
-            if (!ime.enable_cloud_ime || tab.text_editor.IsReadOnly || tab.text_editor.SelectionLength > 0)
+            // "no suggestion" for English sends nothing
+            if (!ime.enable_cloud_ime || tab.text_editor.IsReadOnly || tab.text_editor.SelectionLength > 0 || (!ime.is_zh_ime && ime.en_delay == int.MaxValue))
             {
                 return;
             }
@@ -1698,6 +1701,8 @@ namespace Effidit
                 elsario_data_.ime.offset_range.start = tab.text_editor.CaretOffset - 1;
                 tab.ime_session.Clear();
             }
+            // the typed input ends at the caret
+            elsario_data_.ime.offset_range.end = tab.text_editor.CaretOffset;
             elsario_data_.is_in_auto_suggestion = true;
             elsario_data_.suggestion_type = SuggestionType.Ime;
             bool is_dark = main_config_.Preferences.ui_theme == InterfaceTheme.Dark;
@@ -1707,8 +1712,27 @@ namespace Effidit
                 CloseImeSession(false);
                 return;
             }
+            string word = text_piece.Str.Substring(text_piece.Selection.Start, text_piece.Selection.Length);
+            if (ime.is_zh_ime && word.Length == 1 && (char.IsPunctuation(word[0]) || char.IsSymbol(word[0])))
+            {
+                // a punctuation key: with the symbol option on, its symbols are the candidates
+                List<SymbolImeItem> symbols;
+                if (!ime.IsSymbolImeEnabled() || !elsario_data_.ime.symbol_data.TryGetValue(word[0], out symbols))
+                {
+                    CloseImeSession(false);
+                    return;
+                }
+                StdResponse symbol_response = new StdResponse();
+                foreach (SymbolImeItem symbol in symbols)
+                {
+                    symbol_response.item_list.Add(new StdResponseItem { text = symbol.str, source_str = word, score = symbol.score });
+                }
+                ime_text_piece_ = text_piece;
+                ShowImeCandidates(tab, symbol_response, text_piece);
+                return;
+            }
             ime_text_piece_ = text_piece;
-            string pinyin = tab.ime_session.pinyin;
+            string pinyin = ImeCacheKey(tab.ime_session);
             StdResponse cached = ime.is_zh_ime ? elsario_data_.GetCachedImeResponse(pinyin) : null;
             if (cached != null)
             {
@@ -1738,12 +1762,20 @@ namespace Effidit
             {
                 elsario_data_.AddImeToCache(res.request.tab_sid, response, TimeSpan.FromMinutes(30));
             }
-            if (ime_text_piece_ == null || !elsario_data_.is_in_auto_suggestion || (ime.is_zh_ime && res.request.tab_sid != tab.ime_session.pinyin))
+            if (ime_text_piece_ == null || !elsario_data_.is_in_auto_suggestion || (ime.is_zh_ime && res.request.tab_sid != ImeCacheKey(tab.ime_session)))
             {
                 return;
             }
             latest_network_latency_ = (int)res.end2end_time_cost;
             ShowImeCandidates(tab, response, ime_text_piece_);
+        }
+
+        /// <summary>
+        /// Requests and their cached replies are keyed by the pinyin and the position chosen up to.
+        /// </summary>
+        private static string ImeCacheKey(ImeSession session)
+        {
+            return string.Format("{0}/{1}", session.pinyin, session.pos);
         }
 
         private void ShowImeCandidates(MainTabItem tab, StdResponse response, TextPiece text_piece)
@@ -1826,6 +1858,17 @@ namespace Effidit
                     if (elsario_tab_index_ == ElsaRioTabIndex.Home)
                     {
                         ShowInstantTips();
+                    }
+                    if (elsario_data_.is_in_auto_suggestion)
+                    {
+                        // once the key is handled, a caret away from the end of the typed input ends the run
+                        Dispatcher.BeginInvoke(new Action(() =>
+                        {
+                            if (elsario_data_.is_in_auto_suggestion && editor.CaretOffset != elsario_data_.ime.offset_range.end)
+                            {
+                                CloseImeSession(true);
+                            }
+                        }), System.Windows.Threading.DispatcherPriority.Background);
                     }
                 }
             };
@@ -1914,8 +1957,12 @@ namespace Effidit
         private void RichTextBox_PreviewKeyDown(object sender, KeyEventArgs ev)
         {
             last_key_down_ = ev.Key;
-            bool is_letter = ev.Key >= Key.A && ev.Key <= Key.Z && (Keyboard.Modifiers & (ModifierKeys.Control | ModifierKeys.Alt)) == 0;
-            last_typed_letter_ = is_letter || (elsario_data_.is_in_auto_suggestion && (ev.Key == Key.Back || ev.Key == Key.OemQuotes));
+            bool is_typed = (Keyboard.Modifiers & (ModifierKeys.Control | ModifierKeys.Alt)) == 0;
+            bool is_letter = ev.Key >= Key.A && ev.Key <= Key.Z && is_typed;
+            // punctuation keys go through the Chinese input method's symbol handling
+            bool is_symbol = is_typed && main_config_.ElsaRioConfig.ime.is_zh_ime && (ev.Key >= Key.OemSemicolon && ev.Key <= Key.OemBackslash
+                || (Keyboard.Modifiers == ModifierKeys.Shift && ev.Key >= Key.D0 && ev.Key <= Key.D9));
+            last_typed_letter_ = is_letter || is_symbol || (elsario_data_.is_in_auto_suggestion && (ev.Key == Key.Back || ev.Key == Key.OemQuotes));
             has_new_text_changing_key_down_ = true;
         }
 
@@ -2147,8 +2194,9 @@ namespace Effidit
                 string pinyin = pinyin_for_caching[pinyin_for_caching_idx_++];
                 TextPiece piece = new TextPiece { Str = pinyin };
                 piece.Selection.Length = pinyin.Length;
-                ime_task_table_.PushRequest(new StdTaskRequest { fn = "cloud_ime", text_piece = piece, tab_sid = pinyin,
-                    ime_session = new ImeSession { pinyin = pinyin } });
+                ImeSession session = new ImeSession { pinyin = pinyin };
+                ime_task_table_.PushRequest(new StdTaskRequest { fn = "cloud_ime", text_piece = piece, tab_sid = ImeCacheKey(session),
+                    ime_session = session });
             }
 
             // automatic error detection starts again a second after the text stops changing

@@ -39,7 +39,7 @@ public class StdResponseItem
     /// <summary>
     /// The input that an IME candidate was made from (the pinyin or letters sent from the caret on).
     /// </summary>
-    public string InputStr { get { return raw_text; } }
+    public string InputStr { get { return source_str; } }
 
     /// <summary>
     /// The pinyin that a candidate leaves unconverted: the Latin letters that end ext_str after its

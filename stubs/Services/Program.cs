@@ -476,9 +476,10 @@ namespace Effidit.Services
         private static readonly string[] EnglishWords = { "the", "there", "their", "writing", "written", "word", "world", "work", "editor", "edit", "effect", "effort" };
 
         /// <summary>
-        /// Chinese: candidates for the pinyin from the session's position on; a candidate that
-        /// converts only the first part ends its ext_str with the rest of the pinyin. English: words
-        /// that complete the letters before the caret.
+        /// Chinese: candidates for the pinyin from the session's position on, each carrying that
+        /// input in source_str: its known prefixes, longest first (a candidate that converts only
+        /// the first part ends its ext_str with the rest of the pinyin), then the syllables that the
+        /// input is the start of. English: words that complete the letters before the caret.
         /// </summary>
         private static JsonArray Ime(JsonObject req)
         {
@@ -489,10 +490,12 @@ namespace Effidit.Services
             {
                 string input = pinyin.Substring(Math.Min(pinyin.Length, (int?)session["pos"] ?? 0));
                 double score = 1.0;
-                foreach (var entry in Pinyin.Where(p => input.StartsWith(p.Key)).OrderByDescending(p => p.Key.Length))
+                var prefixes = Pinyin.Where(p => input.StartsWith(p.Key)).OrderByDescending(p => p.Key.Length);
+                var completions = Pinyin.Where(p => p.Key.Length > input.Length && p.Key.StartsWith(input)).OrderBy(p => p.Key.Length);
+                foreach (var entry in prefixes.Concat(completions))
                 {
-                    string rest = input.Substring(entry.Key.Length);
-                    items.Add(new JsonObject { ["text"] = entry.Value, ["ext_str"] = entry.Value + rest, ["raw_text"] = input, ["score"] = score });
+                    string rest = input.Length > entry.Key.Length ? input.Substring(entry.Key.Length) : "";
+                    items.Add(new JsonObject { ["text"] = entry.Value, ["ext_str"] = entry.Value + rest, ["source_str"] = input, ["score"] = score });
                     score /= 2;
                 }
                 return items;
@@ -500,7 +503,7 @@ namespace Effidit.Services
             string editing = Segments(req).FirstOrDefault(s => s.status == "editing").str ?? "";
             string typed = Regex.Match(editing, "[A-Za-z]+$").Value;
             foreach (string word in EnglishWords.Where(w => typed.Length > 0 && w.StartsWith(typed, StringComparison.OrdinalIgnoreCase) && w.Length > typed.Length))
-                items.Add(new JsonObject { ["text"] = word, ["source_str"] = typed, ["raw_text"] = typed, ["score"] = 1.0 / word.Length });
+                items.Add(new JsonObject { ["text"] = word, ["source_str"] = typed, ["score"] = 1.0 / word.Length });
             return items;
         }
 

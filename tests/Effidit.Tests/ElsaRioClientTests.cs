@@ -161,7 +161,15 @@ namespace Effidit.Tests
             StdTaskRequest req = new StdTaskRequest { fn = "cloud_ime", text_piece = piece, ime_session = new ImeSession { pinyin = "nihao" } };
             StdResponse res = Assert.IsType<StdResponse>(Run(req, ElsarioResponseType.Unknown).response);
             Assert.Equal(new[] { "你好", "你" }, res.item_list.Select(i => i.text));
-            Assert.Equal("hao", res.item_list[1].ImePinyinSuffix());
+
+            // one letter already has candidates: the syllables it starts
+            StdTaskRequest letter = new StdTaskRequest { fn = "cloud_ime", text_piece = piece, ime_session = new ImeSession { pinyin = "b" } };
+            Assert.Contains("北", Assert.IsType<StdResponse>(Run(letter, ElsarioResponseType.Unknown).response).item_list.Select(i => i.text));
+            // after 北京 is chosen from "beijingren", the rest of the pinyin is answered
+            StdTaskRequest rest = new StdTaskRequest { fn = "cloud_ime", text_piece = piece, ime_session = new ImeSession { pinyin = "beijingren", pos = 7, word_prefix = "北京" } };
+            StdResponseItem ren = Assert.IsType<StdResponse>(Run(rest, ElsarioResponseType.Unknown).response).item_list[0];
+            Assert.Equal("人", ren.text);
+            Assert.Equal("ren", ren.InputStr);
 
             ElsaRioData data = new ElsaRioData();
             data.AddImeToCache("nihao", res, TimeSpan.FromMinutes(1));
@@ -179,6 +187,13 @@ namespace Effidit.Tests
             suggestions.SetItems(res.item_list, piece, learned);
             Assert.Equal("拟好", suggestions.Items[0].text);
             Assert.True(suggestions.Items[0].is_adjusted);
+            // so choosing it replaces the pinyin it was learned for
+            Assert.Equal("nihao", suggestions.Items[0].InputStr);
+
+            // the punctuation keys' symbols ship beside the program
+            Dictionary<char, List<SymbolImeItem>> symbols = new ElsaRioData().LoadSymbolData(System.IO.Path.Combine(AppContext.BaseDirectory, "private", "ime_symbol.txt"));
+            Assert.Equal("，", symbols[','][0].str);
+            Assert.Equal(new[] { "“", "”" }, symbols['"'].Select(s => s.str));
         }
 
         [Fact]
