@@ -8,23 +8,17 @@ namespace Effidit
 {
     /// <summary>
     /// The open document tabs: the MainTabItems in the order of the tab strip, and the selected one.
-    /// The TabControl, when there is one, is kept in the same order and selection.
+    /// The TabControl is kept in the same order and selection.
     /// </summary>
     public class MainTabList
     {
         private readonly List<MainTabItem> tabs_ = new List<MainTabItem>();
-        // the TabControl's items and selection, when there is one (kept as plain types so that
-        // the bookkeeping runs without WPF)
-        private readonly System.Collections.IList tab_items_;
-        private readonly Action<int> show_tab_;
+        private readonly TabControl tab_control_;
         private int current_index_ = -1;
-
-        public MainTabList() { }
 
         public MainTabList(TabControl tab_control)
         {
-            tab_items_ = tab_control.Items;
-            show_tab_ = index => tab_control.SelectedIndex = index;
+            tab_control_ = tab_control;
         }
 
         /// <summary>The files of the tabs, in tab order.</summary>
@@ -60,13 +54,10 @@ namespace Effidit
         }
 
         /// <summary>Adds a tab at the end and selects it.</summary>
-        public void AddTab(MainTabItem tab, object tab_item = null)
+        public void AddTab(MainTabItem tab, object tab_item)
         {
             tabs_.Add(tab);
-            if (tab_items_ != null && tab_item != null)
-            {
-                tab_items_.Add(tab_item);
-            }
+            tab_control_.Items.Add(tab_item);
             SelectTab(tabs_.Count - 1);
         }
 
@@ -76,10 +67,7 @@ namespace Effidit
             if (index < 0 || index >= tabs_.Count)
                 return;
             tabs_.RemoveAt(index);
-            if (tab_items_ != null)
-            {
-                tab_items_.RemoveAt(index);
-            }
+            tab_control_.Items.RemoveAt(index);
             SelectTab(Math.Min(index, tabs_.Count - 1));
         }
 
@@ -88,10 +76,7 @@ namespace Effidit
             if (index < -1 || index >= tabs_.Count)
                 return;
             current_index_ = index;
-            if (show_tab_ != null)
-            {
-                show_tab_(index);
-            }
+            tab_control_.SelectedIndex = index;
         }
 
         public void MoveLeft(int index) { Swap(index - 1, index); }
@@ -107,12 +92,9 @@ namespace Effidit
             tabs_[left] = tabs_[right];
             tabs_[right] = tab;
             int current = current_index_ == left ? right : (current_index_ == right ? left : current_index_);
-            if (tab_items_ != null)
-            {
-                object item = tab_items_[left];
-                tab_items_.RemoveAt(left);
-                tab_items_.Insert(right, item);
-            }
+            object item = tab_control_.Items[left];
+            tab_control_.Items.RemoveAt(left);
+            tab_control_.Items.Insert(right, item);
             SelectTab(current);
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Threading;
 using System.Collections.Generic;
 using System.Windows;
@@ -42,6 +41,9 @@ namespace Effidit
         private AutoSuggestionWindow auto_suggestion_window_ = new AutoSuggestionWindow();
         private AutoSuggestionData auto_suggestion_data_ = new AutoSuggestionData();
         private TextPiece ime_text_piece_;
+        // the last key pressed in the editor, and whether it typed input-method text
+        private Key last_key_down_;
+        private bool last_typed_letter_;
 
         #region setup
         private void InitElsario()
@@ -1572,10 +1574,6 @@ namespace Effidit
             {
                 return;
             }
-            if (!advQueryComboBox.Items.Contains(query))
-            {
-                advQueryComboBox.Items.Insert(0, query);
-            }
             PoetryConfiguration poetry = main_config_.ElsaRioConfig.poetry_config;
             StdTaskRequest req = new StdTaskRequest();
             req.text_list = new List<string> { query };
@@ -1627,8 +1625,7 @@ namespace Effidit
             }
             TextHit sel = res.request.text_piece.Selection;
             TextDocument document = tab.text_editor.Document;
-            if (sel.Start + sel.Length <= document.TextLength && document.GetText(sel.Start, sel.Length) == res.request.text_piece.Str
-            )
+            if (sel.Start + sel.Length <= document.TextLength && document.GetText(sel.Start, sel.Length) == res.request.text_piece.Str)
             {
                 document.Replace(sel.Start, sel.Length, response.norm_str);
             }
@@ -1923,8 +1920,6 @@ namespace Effidit
             return meta != null && meta.IsEqual(FileData.CreateContentMeta(text));
         }
 
-        private bool last_typed_letter_;
-
         private void MainWindow_PreviewKeyDown(object sender, KeyEventArgs ev)
         {
             MainTabItem tab = main_tabs_.CurrentTab();
@@ -1951,8 +1946,6 @@ namespace Effidit
                 CommandBinding_CloudImeLang_Executed(sender, null);
             }
         }
-
-        private Key last_key_down_;
 
         private void RichTextBox_PreviewKeyDown(object sender, KeyEventArgs ev)
         {
@@ -2019,15 +2012,7 @@ namespace Effidit
             {
                 while (!is_closing_)
                 {
-                    try
-                    {
-                        step();
-                    }
-                    catch (Exception ex)
-                    {
-                        message_queue_.Add(ex.Message);
-                        Thread.Sleep(100);
-                    }
+                    step();
                 }
             });
             thread.IsBackground = true;

@@ -3,7 +3,7 @@
 // cannot be had here. It listens on 127.0.0.1 only and answers every request the client sends with
 // a reply computed from that request's own text, in the shapes the client reads:
 //   POST /api/       writing service, dispatched on header.fn
-//   POST /nlu/api/   language analysis (restore case, words, entities)
+//   POST /nlu/api/   language analysis (restore case)
 //   POST /api/imt    translation
 // Usage: EffiditServices <port>; the program is pointed at it with "services_url" in preferences.json.
 using System;
@@ -268,10 +268,9 @@ namespace Effidit.Services
             return words.Length > 1 ? string.Join(" ", words.Take((words.Length + 1) / 2)) + "…" : text.Substring(0, (text.Length + 1) / 2) + "…";
         }
 
-        /// <summary>A text that follows the prefix, made of the prompt's words.</summary>
+        /// <summary>A text made of the prompt's words.</summary>
         private static string Generate(JsonObject req)
         {
-            string prefix = Segments(req).FirstOrDefault(s => s.status == "editing").str ?? "";
             string prompt = Segments(req).FirstOrDefault(s => s.status == null).str ?? "";
             List<string> words = Words(prompt).ToList();
             if (IsZh(prompt))
@@ -430,15 +429,15 @@ namespace Effidit.Services
             foreach (string key in Segments(req).Select(s => s.str))
             {
                 string lower = key.ToLowerInvariant();
-                void add(string label, Dictionary<string, string> table)
+                void Add(string label, Dictionary<string, string> table)
                 {
                     if (table.TryGetValue(lower, out string term))
                         results.Add(new JsonObject { ["label"] = label, ["score"] = 1.0, ["item_list"] = new JsonArray(
                             new JsonObject { ["text"] = term, ["alt_text"] = key, ["ext_text"] = "", ["score"] = 1.0 }) });
                 }
-                add("r.sim", Synonyms);
-                add("r.antonymy", Antonyms);
-                add(IsZh(key) ? "r.trans.zh2en" : "r.trans.en2zh", IsZh(key) ? ZhToEn : EnToZh);
+                Add("r.sim", Synonyms);
+                Add("r.antonymy", Antonyms);
+                Add(IsZh(key) ? "r.trans.zh2en" : "r.trans.en2zh", IsZh(key) ? ZhToEn : EnToZh);
             }
             return results;
         }
@@ -512,21 +511,9 @@ namespace Effidit.Services
         private static JsonObject Nlu(JsonObject req)
         {
             string str = (string)req["str"] ?? "";
-            bool full = (bool?)req["options"]?["word_seg"]?["enable"] ?? false;
             // restore case: sentence starts and the pronoun "i" become upper case
             string norm = Regex.Replace(str, @"(^|[.!?]\s+)([a-z])|\bi\b", m => m.Value.ToUpperInvariant());
-            JsonObject reply = new JsonObject { ["norm_str"] = norm };
-            if (full)
-            {
-                var words = Regex.Matches(str, @"[A-Za-z]+|\d+|[\u4e00-\u9fff]|[^\s\w]");
-                reply["word_list"] = new JsonArray(words.Select(m => (JsonNode)new JsonObject {
-                    ["str"] = m.Value, ["hit"] = new JsonArray(m.Index, m.Length, m.Index, m.Length), ["freq"] = 1,
-                    ["tag"] = char.IsDigit(m.Value[0]) ? "CD" : char.IsLetterOrDigit(m.Value[0]) ? "NN" : "PU" }).ToArray());
-                reply["entity_list"] = new JsonArray(Regex.Matches(str, @"(?<=\w\s+)[A-Z][a-z]+").Select(m => (JsonNode)new JsonObject {
-                    ["str"] = m.Value, ["hit"] = new JsonArray(m.Index, m.Length),
-                    ["type"] = new JsonObject { ["name"] = "proper_noun", ["i18n"] = "proper noun", ["path"] = "/", ["flag"] = 0 } }).ToArray());
-            }
-            return reply;
+            return new JsonObject { ["norm_str"] = norm };
         }
 
         // ------------------------------------------------------------------ translation

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Effidit;
 using Xunit;
 
 namespace Effidit.Tests

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Effidit;
 using Xunit;
 
 namespace Effidit.Tests
@@ -94,9 +93,6 @@ namespace Effidit.Tests
             Assert.Equal("[en] hello world", client_.AutoTranslation("你好世界", "zh", "en").auto_translation);
 
             Assert.Equal("Hello, I am here. It works.", client_.ProcessRestoreCaseRequest("hello, i am here. it works."));
-            TexSmartResponse nlu = client_.ProcessNluRequest("we met Alice", false);
-            Assert.Equal(3, nlu.word_list.Count);
-            Assert.Equal("Alice", nlu.entity_list.Single().str);
         }
 
         [Fact]

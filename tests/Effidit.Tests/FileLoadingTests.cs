@@ -1,6 +1,5 @@
 using System.IO;
 using System.Text;
-using Effidit;
 using Xunit;
 
 namespace Effidit.Tests

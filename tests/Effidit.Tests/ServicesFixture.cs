@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
-using Effidit;
 using Effidit.Services;
 
 namespace Effidit.Tests
