@@ -51,6 +51,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
         }
 
         private void OnOptionsChanged(object sender, EventArgs e) { Redraw(); }
+
         public Vector ScrollOffset { get { return new Vector(area_.HorizontalOffset, area_.VerticalOffset); } }
         public double VerticalOffset { get { return area_.VerticalOffset; } }
         public double DefaultLineHeight { get { return area_.FontSize * area_.FontFamily.LineSpacing; } }
@@ -104,8 +105,8 @@ namespace ICSharpCode.AvalonEdit.Rendering
             int first_index = area_.GetFirstVisibleLineIndex(), last_index = area_.GetLastVisibleLineIndex();
             if (first_index < 0 || last_index < 0)
                 return;
-            int first_line = doc.GetLineByOffset(Math.Min(doc.TextLength, area_.GetCharacterIndexFromLineIndex(first_index))).LineNumber;
-            int last_line = doc.GetLineByOffset(Math.Min(doc.TextLength, area_.GetCharacterIndexFromLineIndex(last_index))).LineNumber;
+            int first_line = doc.GetLineByOffset(Math.Max(0, Math.Min(doc.TextLength, area_.GetCharacterIndexFromLineIndex(first_index)))).LineNumber;
+            int last_line = doc.GetLineByOffset(Math.Max(0, Math.Min(doc.TextLength, area_.GetCharacterIndexFromLineIndex(last_index)))).LineNumber;
             for (int n = first_line; n <= last_line; ++n)
             {
                 VisualLine line = new VisualLine(this, doc.GetLineByNumber(n));
