@@ -41,6 +41,8 @@ namespace Effidit
         private AutoSuggestionWindow auto_suggestion_window_ = new AutoSuggestionWindow();
         private AutoSuggestionData auto_suggestion_data_ = new AutoSuggestionData();
         private TextPiece ime_text_piece_;
+        // whether the open candidates are a punctuation key's symbols
+        private bool is_showing_symbols_;
         // the last key pressed in the editor, and whether it typed input-method text
         private Key last_key_down_;
         private bool last_typed_letter_;
@@ -1710,7 +1712,8 @@ namespace Effidit
                 return;
             }
             string word = text_piece.Str.Substring(text_piece.Selection.Start, text_piece.Selection.Length);
-            if (ime.is_zh_ime && word.Length == 1 && (char.IsPunctuation(word[0]) || char.IsSymbol(word[0])))
+            is_showing_symbols_ = ime.is_zh_ime && word.Length == 1 && (char.IsPunctuation(word[0]) || char.IsSymbol(word[0]));
+            if (is_showing_symbols_)
             {
                 // a punctuation key: with the symbol option on, its symbols are the candidates
                 List<SymbolImeItem> symbols;
@@ -1722,7 +1725,7 @@ namespace Effidit
                 StdResponse symbol_response = new StdResponse();
                 foreach (SymbolImeItem symbol in symbols)
                 {
-                    symbol_response.item_list.Add(new StdResponseItem { text = symbol.str, source_str = word, score = symbol.score });
+                    symbol_response.item_list.Add(new StdResponseItem { text = symbol.str, ext_str = symbol.ext_str, source_str = word, score = symbol.score });
                 }
                 ime_text_piece_ = text_piece;
                 ShowImeCandidates(tab, symbol_response, text_piece);
@@ -1799,6 +1802,12 @@ namespace Effidit
                 return false;
             }
             Key key = (ev.Key == Key.System) ? ev.SystemKey : ev.Key;
+            if (is_showing_symbols_ && key != Key.Space && key != Key.Up && key != Key.Down)
+            {
+                // a symbol list takes only Space and the arrows; any other key keeps the symbol and is typed
+                CloseImeSession(false);
+                return false;
+            }
             int sel_idx = -1;
             if (key >= Key.D1 && key <= Key.D9) sel_idx = key - Key.D1 + 1;
             else if (key >= Key.NumPad1 && key <= Key.NumPad9) sel_idx = key - Key.NumPad1 + 1;

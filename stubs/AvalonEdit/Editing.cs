@@ -5,6 +5,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Threading;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Rendering;
 
@@ -14,6 +15,7 @@ namespace ICSharpCode.AvalonEdit.Editing
     {
         private TextDocument document_;
         private bool syncing_ = false;
+        private bool from_box_ = false;
 
         public TextArea()
         {
@@ -69,14 +71,31 @@ namespace ICSharpCode.AvalonEdit.Editing
             IsUndoEnabled = true;
         }
 
+        /// <summary>
+        /// False while the box has no line layout, as just after a change, when its line queries
+        /// fail or come back empty; the redraw then runs once the layout is done.
+        /// </summary>
+        internal bool HasLayout(Action redraw)
+        {
+            if (LineCount > 0)
+                return true;
+            Dispatcher.BeginInvoke(redraw, DispatcherPriority.Background);
+            return false;
+        }
+
         /// <summary>Raised after every change of the document, whoever made it.</summary>
         internal event EventHandler DocumentTextChanged;
 
         // document -> box: the change is replayed on the box, so the box's undo records it and the
-        // caret and selection keep their place relative to the text around them
+        // caret and selection keep their place relative to the text around them; only the change
+        // that came from the box is skipped, not the ones its handlers make
         private void OnDocumentChanged(object sender, DocumentChangeEventArgs e)
         {
-            if (!syncing_)
+            if (from_box_)
+            {
+                from_box_ = false;
+            }
+            else
             {
                 int sel_start = SelectionStart, sel_end = SelectionStart + SelectionLength;
                 int caret = CaretIndex;
@@ -126,10 +145,10 @@ namespace ICSharpCode.AvalonEdit.Editing
             int suffix = 0;
             while (suffix < max - prefix && old_text[old_text.Length - 1 - suffix] == new_text[new_text.Length - 1 - suffix])
                 ++suffix;
-            syncing_ = true;
+            from_box_ = true;
             document_.Replace(prefix, old_text.Length - prefix - suffix,
                               new_text.Substring(prefix, new_text.Length - prefix - suffix));
-            syncing_ = false;
+            from_box_ = false;
         }
 
         private void OnBoxSelectionChanged(object sender, RoutedEventArgs e)
@@ -138,9 +157,10 @@ namespace ICSharpCode.AvalonEdit.Editing
             Caret.RaisePositionChanged();
         }
 
+        // raised for extent and viewport changes too; only a move of the offsets is passed on
         private void OnScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            TextView.OnScrollOffsetChanged();
+            TextView.OnScrollChanged(e.HorizontalChange != 0 || e.VerticalChange != 0);
         }
     }
 

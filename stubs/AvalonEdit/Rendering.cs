@@ -55,9 +55,14 @@ namespace ICSharpCode.AvalonEdit.Rendering
         public Vector ScrollOffset { get { return new Vector(area_.HorizontalOffset, area_.VerticalOffset); } }
         public double VerticalOffset { get { return area_.VerticalOffset; } }
         public double DefaultLineHeight { get { return area_.FontSize * area_.FontFamily.LineSpacing; } }
+        /// <summary>The height of the whole text; the box is laid out first, so a change just made counts.</summary>
         public double DocumentHeight
         {
-            get { return area_.ExtentHeight > 0 ? area_.ExtentHeight : area_.Document.LineCount * DefaultLineHeight; }
+            get
+            {
+                area_.UpdateLayout();
+                return area_.ExtentHeight > 0 ? area_.ExtentHeight : area_.Document.LineCount * DefaultLineHeight;
+            }
         }
 
         /// <summary>The visual line of a document line, or null while it is out of view.</summary>
@@ -102,8 +107,11 @@ namespace ICSharpCode.AvalonEdit.Rendering
         private void DrawMarks(DrawingContext dc)
         {
             TextDocument doc = area_.Document;
-            int first_index = area_.GetFirstVisibleLineIndex(), last_index = area_.GetLastVisibleLineIndex();
-            if (first_index < 0 || last_index < 0)
+            if (!area_.HasLayout(Redraw))
+                return;
+            int last_index = Math.Min(area_.GetLastVisibleLineIndex(), area_.LineCount - 1);
+            int first_index = Math.Min(area_.GetFirstVisibleLineIndex(), last_index);
+            if (first_index < 0)
                 return;
             int first_line = doc.GetLineByOffset(Math.Max(0, Math.Min(doc.TextLength, area_.GetCharacterIndexFromLineIndex(first_index)))).LineNumber;
             int last_line = doc.GetLineByOffset(Math.Max(0, Math.Min(doc.TextLength, area_.GetCharacterIndexFromLineIndex(last_index)))).LineNumber;
@@ -188,10 +196,11 @@ namespace ICSharpCode.AvalonEdit.Rendering
                 yield return row;
         }
 
-        internal void OnScrollOffsetChanged()
+        internal void OnScrollChanged(bool is_offset_changed)
         {
             Redraw();
-            ScrollOffsetChanged?.Invoke(this, EventArgs.Empty);
+            if (is_offset_changed)
+                ScrollOffsetChanged?.Invoke(this, EventArgs.Empty);
         }
 
         protected override int VisualChildrenCount { get { return 2; } }
@@ -352,6 +361,8 @@ namespace ICSharpCode.AvalonEdit.Rendering
         protected override void OnRender(DrawingContext dc)
         {
             TextDocument doc = area_.Document;
+            if (!area_.HasLayout(InvalidateVisual))
+                return;
             foreach (DocumentLine line in doc.Lines)
             {
                 Rect rect = area_.GetRectFromCharacterIndex(line.Offset);
