@@ -1355,7 +1355,7 @@ namespace Effidit
             rewriting_result_count_ = 0;
             SetElsarioStates();
             WebViewEx web_view = web_view_group_.Polishing;
-            if (args.seg == null || string.IsNullOrEmpty(args.seg.str))
+            if (args.seg == null || string.IsNullOrEmpty(args.seg.str) || args.seg.len <= 0)
             {
                 web_view.data = WebPageData.CreateSimple(main_config_.Preferences.ui_theme, main_config_.InterfaceLanguage, InterfaceText.NoTextForPolishing);
                 page_content_builder_.Display(web_view);
@@ -1899,9 +1899,10 @@ namespace Effidit
             tab.has_new_for_preview = true;
             tab.error_detection_data.has_new_text_changes = true;
             tab.error_detection_data.counter_for_restart = 0;
-            if (!main_config_.ElsaRioConfig.enable_auto_error_detection && tab.error_detection_data.has_manually_started)
+            if (!main_config_.ElsaRioConfig.enable_auto_error_detection && tab.error_detection_data.error_table.Size() > 0)
             {
-                // the marks follow the text before adopt or ignore uses them
+                // the marks, found by hand or before a switch from automatic detection, follow the
+                // text before adopt or ignore uses them
                 RefreshErrorUnderlines();
             }
             if (was_changed != tab.has_new_changes)

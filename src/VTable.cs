@@ -263,9 +263,9 @@ namespace Effidit
                     if (task_table_.NewTask == null)
                     {
                         task_table_.DoneTask = task;
-                        // An unfinished task is requeued as a clone, so the next Run continues it
-                        // while the published DoneTask object stays unchanged.
-                        task_table_.NewTask = task.IsDone ? null : task.Clone();
+                        // An unfinished task that has not failed is requeued as a clone, so the next
+                        // Run continues it while the published DoneTask object stays unchanged.
+                        task_table_.NewTask = (task.IsDone || task.HasError) ? null : task.Clone();
                     }
                 }
             }

@@ -405,7 +405,8 @@ namespace Effidit.Services
 
         /// <summary>
         /// Sentences with the keywords, in the target language the request names (known words are
-        /// translated); style "generation" makes new sentences, and none is longer than len.
+        /// translated); style "generation" makes new sentences, and none is longer than len (an
+        /// English one ends at a word boundary).
         /// </summary>
         private static JsonArray KeywordSentences(JsonObject req)
         {
@@ -418,9 +419,22 @@ namespace Effidit.Services
                 : (zh ? new[] { "{0}是我们关注的重点。", "关于{0}，已有许多研究。", "{0}和生活息息相关。" }
                       : new[] { "{0} is what we focus on.", "Much has been written about {0}.", "{0} matters in everyday life." });
             string joined = string.Join(zh ? "与" : " and ", keys);
-            return new JsonArray(patterns.Select(p => string.Format(p, joined)).Select(t => t.Length > len ? t.Substring(0, len) : t).Select(t => (JsonNode)new JsonObject {
+            return new JsonArray(patterns.Select(p => string.Format(p, joined)).Select(t => Cut(t, len, zh)).Select(t => (JsonNode)new JsonObject {
                 ["text"] = t, ["highlights"] = Highlight(t, keys),
                 ["source"] = new JsonObject { ["domain"] = "127.0.0.1", ["title"] = joined, ["url"] = "" } }).ToArray());
+        }
+
+        private static string Cut(string text, int len, bool zh)
+        {
+            if (text.Length <= len)
+                return text;
+            int end = len;
+            if (!zh && len > 0 && char.IsLetterOrDigit(text[len - 1]) && char.IsLetterOrDigit(text[len]))
+            {
+                int space = text.LastIndexOf(' ', len);
+                end = (space > 0) ? space : len;
+            }
+            return text.Substring(0, end).TrimEnd();
         }
 
         private static JsonArray KeywordTerms(JsonObject req)

@@ -130,7 +130,7 @@ namespace Effidit.Tests
 
             // the AI-generation tab's style and the length option reach the service
             TaskResponse generated = Run(new StdTaskRequest { fn = "k2s", keyword_array = new[] { "书" }, target_lang = "en", style = "generation", len = 20 }, ElsarioResponseType.TextCompletion);
-            Assert.Equal("Let us write about b", Assert.IsType<TextCompletionResponse>(generated.response).item_list[0].text);
+            Assert.Equal("Let us write about", Assert.IsType<TextCompletionResponse>(generated.response).item_list[0].text);
         }
 
         [Fact]

@@ -108,13 +108,23 @@ namespace Effidit.Tests
             }
         }
 
+        [Fact]
+        public void AFailedPagingTaskIsNotHandedOutAgain()
+        {
+            // a line longer than the buffer after the first page
+            string path = TempFile(Encoding.ASCII.GetBytes(new string('\n', 1000) + new string('x', 10000) + "\n"));
+            FileLoadingConfig config = Config();
+            FileLoadingTaskHandler handler = StartPaging(path, FileLoading.LoadContent(path, true, null, config), config);
+            handler.Run();
+            Assert.True(handler.RetrieveDoneTask().HasError);
+            handler.Run();
+            Assert.Null(handler.RetrieveDoneTask());
+        }
+
         // as the window's file-loading thread does: run until every page is found
         private static FileLoadingTask PageAll(string path, FileContent first, FileLoadingConfig config)
         {
-            FileLoadingTaskHandler handler = new FileLoadingTaskHandler();
-            FileLoadingTask task = new FileLoadingTask { FilePath = path, Encoding = first.encoding.Value, Config = config };
-            task.PageList.Add(first.first_page);
-            handler.AddTask(task);
+            FileLoadingTaskHandler handler = StartPaging(path, first, config);
             FileLoadingTask done = null;
             for (int loops = 0; loops < 100 && (done == null || !done.IsDone); ++loops)
             {
@@ -123,6 +133,15 @@ namespace Effidit.Tests
             }
             Assert.True(done.IsDone);
             return done;
+        }
+
+        private static FileLoadingTaskHandler StartPaging(string path, FileContent first, FileLoadingConfig config)
+        {
+            FileLoadingTaskHandler handler = new FileLoadingTaskHandler();
+            FileLoadingTask task = new FileLoadingTask { FilePath = path, Encoding = first.encoding.Value, Config = config };
+            task.PageList.Add(first.first_page);
+            handler.AddTask(task);
+            return handler;
         }
 
         [Fact]
