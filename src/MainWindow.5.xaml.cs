@@ -1880,9 +1880,11 @@ namespace Effidit
             };
             editor.TextArea.TextView.ScrollOffsetChanged += (s, e) =>
             {
-                if (elsario_data_.is_in_auto_suggestion && editor == CurrentEditor())
+                // a scroll keeps the run; its list is shown anew, from its first page, at the caret's new place
+                if (auto_suggestion_window_.IsShowingAutoSuggestion() && editor == CurrentEditor())
                 {
-                    auto_suggestion_window_.UpdateImeTextRange(main_tabs_.CurrentTab());
+                    auto_suggestion_data_.page_idx = 0;
+                    auto_suggestion_window_.Setup(main_tabs_.CurrentTab(), auto_suggestion_data_, this, SuggestionType.Ime);
                 }
             };
         }
@@ -2008,7 +2010,9 @@ namespace Effidit
 
         private void ScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs ev)
         {
-            if (elsario_data_.is_in_auto_suggestion && ev.VerticalChange != 0)
+            // a scroll of the current editor keeps the run
+            TextEditor editor = CurrentEditor();
+            if (elsario_data_.is_in_auto_suggestion && ev.VerticalChange != 0 && (editor == null || !editor.IsAncestorOf((DependencyObject)ev.OriginalSource)))
             {
                 CloseImeSession(true);
             }

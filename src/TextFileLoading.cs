@@ -90,6 +90,8 @@ namespace Effidit
                 int loaded_lines_bin_page = 0;
                 int loaded_bytes = 0;
                 int buffered_num = 0;
+                // one decoder for the whole load carries a character cut between two pieces over to the next
+                Decoder decoder = null;
 
                 while (loaded_line_num < max_lines && loaded_lines_bin_page < max_lines_bin_page && loaded_bytes < max_bytes_one_time)
                 {
@@ -137,11 +139,13 @@ namespace Effidit
                     }
 
                     int line_start = 0;
+                    decoder = decoder ?? content.encoding.Value.GetDecoder();
                     for (int i = 0; i < cur_num; i++)
                     {
                         if (buf[i] == '\n' || (i + 1 == cur_num && is_last))
                         {
-                            sb.Append(content.encoding.Value.GetString(buf, line_start, i + 1 - line_start));
+                            char[] chars = new char[decoder.GetCharCount(buf, line_start, i + 1 - line_start)];
+                            sb.Append(chars, 0, decoder.GetChars(buf, line_start, i + 1 - line_start, chars, 0));
                             line_start = i + 1;
                             loaded_line_num++;
                             loaded_bytes = sb.Length;

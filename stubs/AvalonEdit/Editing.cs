@@ -39,6 +39,18 @@ namespace ICSharpCode.AvalonEdit.Editing
             TextChanged += OnBoxTextChanged;
             SelectionChanged += OnBoxSelectionChanged;
             AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
+            // the box takes text drags only: a file drag goes on to the window, which opens the file
+            DragEventHandler pass_file_drag = (s, e) =>
+            {
+                if (e.Data.GetDataPresent(DataFormats.FileDrop))
+                {
+                    e.Effects = e.AllowedEffects;
+                    e.Handled = false;
+                }
+            };
+            AddHandler(DragEnterEvent, pass_file_drag, true);
+            AddHandler(DragOverEvent, pass_file_drag, true);
+            AddHandler(DropEvent, pass_file_drag, true);
             Document = new TextDocument();
         }
 

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Media;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;
@@ -339,7 +340,8 @@ namespace ICSharpCode.AvalonEdit.Rendering
         internal LineNumberMargin(TextArea area)
         {
             area_ = area;
-            area.TextView.ScrollOffsetChanged += (s, e) => InvalidateVisual();
+            // every scroll change, a re-wrap's extent change too, moves the rows
+            area.AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler((s, e) => InvalidateVisual()));
             area.SizeChanged += (s, e) => InvalidateVisual();
         }
 

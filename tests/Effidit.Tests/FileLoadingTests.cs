@@ -40,6 +40,12 @@ namespace Effidit.Tests
             FileContent with_bom = FileLoading.LoadContent(TempFile(Concat(bom, Encoding.UTF8.GetBytes("abc\n"))), false, null, Config());
             Assert.Equal(FileEncodingId.UTF8_BOM, with_bom.encoding.Id);
             Assert.Equal("abc\n", with_bom.text);
+
+            // in UTF-16 a line end is two bytes, so each later piece is cut inside a character
+            string utf16_text = "abc 中文\r\nsecond line\r\n";
+            FileContent utf16 = FileLoading.LoadContent(TempFile(Concat(new byte[] { 0xFF, 0xFE }, Encoding.Unicode.GetBytes(utf16_text))), false, null, Config());
+            Assert.Equal(FileEncodingId.UTF16_LE_BOM, utf16.encoding.Id);
+            Assert.Equal(utf16_text, utf16.text);
         }
 
         [Fact]
