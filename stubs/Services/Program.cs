@@ -268,10 +268,12 @@ namespace Effidit.Services
             return words.Length > 1 ? string.Join(" ", words.Take((words.Length + 1) / 2)) + "…" : text.Substring(0, (text.Length + 1) / 2) + "…";
         }
 
-        /// <summary>A text made of the prompt's words.</summary>
+        /// <summary>A text made of the prompt's words, or of the prefix's when there is no prompt.</summary>
         private static string Generate(JsonObject req)
         {
-            string prompt = Segments(req).FirstOrDefault(s => s.status == null).str ?? "";
+            string prompt = Segments(req).FirstOrDefault(s => s.status == null).str;
+            if (string.IsNullOrWhiteSpace(prompt))
+                prompt = Segments(req).FirstOrDefault(s => s.status == "editing").str ?? "";
             List<string> words = Words(prompt).ToList();
             if (IsZh(prompt))
                 return string.Format("{0}。{1}", string.Concat(words), string.Concat(Enumerable.Reverse(words))) + "。";
@@ -371,14 +373,15 @@ namespace Effidit.Services
                 ["score"] = 0.9, ["description_zh"] = zh, ["description_en"] = en };
         }
 
-        private static JsonArray Highlight(string text, IEnumerable<string> words)
+        /// <summary>Where each word stands first, sorted by start: (start, end) pairs, or (start, length) ones as document titles are read.</summary>
+        private static JsonArray Highlight(string text, IEnumerable<string> words, bool is_length = false)
         {
             JsonArray highlights = new JsonArray();
-            foreach (string w in words.Distinct())
+            foreach (string w in words.Distinct().Where(w => text.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0)
+                                      .OrderBy(w => text.IndexOf(w, StringComparison.OrdinalIgnoreCase)))
             {
                 int at = text.IndexOf(w, StringComparison.OrdinalIgnoreCase);
-                if (at >= 0)
-                    highlights.Add(new JsonArray(at, at + w.Length));
+                highlights.Add(new JsonArray(at, is_length ? w.Length : at + w.Length));
             }
             return highlights;
         }
@@ -474,7 +477,7 @@ namespace Effidit.Services
                 string title = string.Format("A study of {0}", string.Join(" and ", keys.Skip(i).Concat(keys.Take(i))));
                 docs.Add(new JsonObject {
                     ["url"] = "", ["domain"] = "127.0.0.1",
-                    ["title"] = new JsonObject { ["str"] = title, ["highlights"] = Highlight(title, keys) },
+                    ["title"] = new JsonObject { ["str"] = title, ["highlights"] = Highlight(title, keys, true) },
                     ["author_list"] = string.Join(" ", keys.Select(k => char.ToUpperInvariant(k[0]) + ". Author")),
                     ["year"] = 2000 + Hash(title) % 26, ["abstract_en"] = title + ".", ["score"] = 1.0 / (i + 1) });
             }

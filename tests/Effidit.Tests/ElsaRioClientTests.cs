@@ -123,7 +123,7 @@ namespace Effidit.Tests
             TaskResponse docs = Run(new StdTaskRequest { fn = "doc_search", keyword_array = new[] { "rain", "soil" } }, ElsarioResponseType.DocSearch);
             DocResultItem doc = Assert.IsType<DocSearchResponse>(docs.response).item_list[0];
             Assert.Equal("A study of rain and soil", doc.title.str);
-            Assert.Equal(new List<int> { 11, 15 }, doc.title.highlights[0]);
+            Assert.Equal(new List<int> { 11, 4 }, doc.title.highlights[0]);
 
             TaskResponse sentences = Run(new StdTaskRequest { fn = "k2s", keyword_array = new[] { "rain" }, target_lang = "en", len = 60 }, ElsarioResponseType.TextCompletion);
             Assert.All(Assert.IsType<TextCompletionResponse>(sentences.response).item_list, item => Assert.Contains("rain", item.text));
