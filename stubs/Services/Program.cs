@@ -377,12 +377,9 @@ namespace Effidit.Services
         private static JsonArray Highlight(string text, IEnumerable<string> words, bool is_length = false)
         {
             JsonArray highlights = new JsonArray();
-            foreach (string w in words.Distinct().Where(w => text.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0)
-                                      .OrderBy(w => text.IndexOf(w, StringComparison.OrdinalIgnoreCase)))
-            {
-                int at = text.IndexOf(w, StringComparison.OrdinalIgnoreCase);
-                highlights.Add(new JsonArray(at, is_length ? w.Length : at + w.Length));
-            }
+            foreach (var hit in words.Distinct().Select(w => (at: text.IndexOf(w, StringComparison.OrdinalIgnoreCase), len: w.Length))
+                                     .Where(h => h.at >= 0).OrderBy(h => h.at))
+                highlights.Add(new JsonArray(hit.at, is_length ? hit.len : hit.at + hit.len));
             return highlights;
         }
 
