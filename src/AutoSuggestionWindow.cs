@@ -330,11 +330,11 @@ namespace Effidit
                 var main_window_helper = new WindowInteropHelper(main_window);
                 var screen = Forms.Screen.FromHandle(main_window_helper.Handle);
                 var main_window_area = screen.Bounds;
-                int max_h = main_window_area.Height * 9 / 10;
+                int max_h = main_window_area.Top + main_window_area.Height * 9 / 10;
                 double popup_h1 = main_panel_.ActualHeight + extra_height;
                 // The popup is flipped above the caret line when its bottom would pass 90% of the
-                // screen height, e.g. 972 on a 1080-pixel screen. pt2 holds the line top, so the
-                // popup ends just above the text.
+                // way down the screen, e.g. Top + 972 on a 1080-pixel screen. pt2 holds the line
+                // top, so the popup ends just above the text.
                 if (pt.Y + popup_h1 >= max_h) {
                     pt_loc = parent_control.PointFromScreen(pt2);
                     pt_loc.Y -= popup_h1;
@@ -440,9 +440,9 @@ namespace Effidit
                 start_column_ = cur_col;
             }
 
-            bool first_is_perfect = false;
             // Column text is rebuilt only when the page changes; a move within the same page only
-            // recolors.
+            // recolors and keeps the perfect-match flag.
+            bool first_is_perfect = old_page_idx == cur_col && first_is_perfect_;
             if(old_page_idx != cur_col) {
                 for(int i = 0; i < MaxColumnCount; ++i) {
                     text_block_list = text_block_matrix_[i];
@@ -681,9 +681,8 @@ namespace Effidit
 
                 int suffix_len = item.suffix_str == null ? 0 : item.suffix_str.Length;
                 string dst = string.IsNullOrEmpty(item.ext_str) ? item.text : item.ext_str;
-                // Unlike the editor version, the suffix is cut here without checking that the text
-                // ends with it.
-                if (suffix_len > 0 && suffix_len < dst.Length) {
+                // As in the editor version, the suffix is cut only when the text ends with it.
+                if (suffix_len > 0 && suffix_len < dst.Length && dst.EndsWith(item.suffix_str, StringComparison.OrdinalIgnoreCase)) {
                     dst = dst.Substring(0, dst.Length - suffix_len);
                 }
                 if (src_len <= 0) {

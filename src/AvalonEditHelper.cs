@@ -193,10 +193,10 @@ namespace Effidit
                         // wrap-around pass it starts at the line end.
                         search_start = i == 0 ? rel_offset - 1 : line.Length - 1;
                         search_start = Math.Max(0, search_start);
-                        // After a full wrap-around the starting line is searched again, but only
-                        // the part after the start point that could still hold a match; the count
-                        // is clamped so it never goes negative.
-                        max_count = i == 0 ? rel_offset : Math.Max(0, line.Length - rel_offset - text_to_find.Length);
+                        // After a full wrap-around the starting line is searched again from its end
+                        // back to the pattern length before the start point, so a match that
+                        // straddles the start point is still found; the count is clamped to the line.
+                        max_count = i == 0 ? rel_offset : Math.Min(line.Length, line.Length - rel_offset + text_to_find.Length);
                     }
 
                     // find
@@ -425,13 +425,15 @@ namespace Effidit
 
                 // skip indentation
                 int idx = StringUtil.SkipSpaces(raw_text, 0);
+                // the last line gets no line end, so a run adds no empty line at the end
+                string line_end = i + 1 < lines.Count ? "\n" : "";
 
                 // skip empty line
                 if (idx >= raw_text.Length)
                 {
                     // no adding empty lines?
                     if (spec.adding_empty_lines == 0)
-                        sb.Append("\n");
+                        sb.Append(line_end);
                     continue;
                 }
 
@@ -452,7 +454,7 @@ namespace Effidit
                 if (!spec.to_full_width_symbols && !spec.delete_redundant_spaces)
                 {
                     sb.Append(raw_text.Substring(idx));
-                    sb.Append("\n");
+                    sb.Append(line_end);
                     continue;
                 }
 
@@ -461,7 +463,7 @@ namespace Effidit
                 string fmt_text = FormatLine(raw_text, idx, spec, ch_map);
 
                 sb.Append(fmt_text);
-                sb.Append("\n");
+                sb.Append(line_end);
             }
 
             // update editor
@@ -711,7 +713,7 @@ namespace Effidit
             // Find a good start position 
             char[] ary_chars = new char[] { '\r', '\n' };
             int end_idx = prev_str.LastIndexOfAny(ary_chars);
-            if (end_idx > 0)
+            if (end_idx >= 0)
             {
                 prev_len = prev_str.Length - end_idx - 1;
                 prev_str = prev_str.Substring(end_idx + 1);

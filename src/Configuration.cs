@@ -279,7 +279,7 @@ namespace Effidit
             if (!k2x_history_map.TryGetValue(id, out hist) || hist == null)
             {
                 hist = new KeywordHistory();
-                k2x_history_map.Add(id, hist);
+                k2x_history_map[id] = hist;
             }
 
             if (hist.past == null)

@@ -35,7 +35,7 @@ namespace Effidit
             if (!k2x_history_map.TryGetValue(id, out h) || h == null)
             {
                 h = new KeywordHistory();
-                k2x_history_map.Add(id, h);
+                k2x_history_map[id] = h;
             }
             if (h.past == null)
             {

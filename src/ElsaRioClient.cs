@@ -336,13 +336,13 @@ namespace Effidit
             }
             catch (Exception ex)
             {
-                // Poetry and couplet still get a response pushed on a parse failure; note it is
-                // pushed before error_message is set on it.
+                // Poetry and couplet still get a response pushed on a parse failure, with its
+                // error message already set.
+                task_res.error_message = "Invalid response format.";
                 if (res_type == ElsarioResponseType.Poetry || res_type == ElsarioResponseType.Couplet)
                 {
                     task_table.PushResponse(task_res);
                 }
-                task_res.error_message = "Invalid response format.";
             }
         }
         //general polish request
@@ -602,6 +602,10 @@ namespace Effidit
                     if (offset < bin_stream.Length)
                     {
                         int chunk_len = (int)bin_stream.Length - offset;
+                        if (chunk_len > buf.Length)
+                        {
+                            buf = new byte[chunk_len];
+                        }
                         bin_stream.Position = offset;
                         bin_stream.Read(buf, 0, chunk_len);
                         string chunk_str = System.Text.Encoding.UTF8.GetString(buf, 0, chunk_len);
@@ -628,30 +632,30 @@ namespace Effidit
                 {
                     int chunk_len = chunk_endpos - offset;
 
-                    // Chunks of 4096 bytes or more do not fit buf and are not parsed; offset then
-                    // stays put until more data arrives.
-                    if (chunk_len < 4096)
+                    // A chunk of 4096 bytes or more gets a buffer that holds it
+                    if (chunk_len > buf.Length)
                     {
-                        bin_stream.Position = offset;
-                        bin_stream.Read(buf, 0, chunk_len);
-                        string chunk_str = System.Text.Encoding.UTF8.GetString(buf, 0, chunk_len);
-                        ArticleResultChunk chunk = Newtonsoft.Json.JsonConvert.DeserializeObject<ArticleResultChunk>(chunk_str);
+                        buf = new byte[chunk_len];
+                    }
+                    bin_stream.Position = offset;
+                    bin_stream.Read(buf, 0, chunk_len);
+                    string chunk_str = System.Text.Encoding.UTF8.GetString(buf, 0, chunk_len);
+                    ArticleResultChunk chunk = Newtonsoft.Json.JsonConvert.DeserializeObject<ArticleResultChunk>(chunk_str);
 
-                        result.AddChunk(chunk);
-                        offset = chunk_endpos;
+                    result.AddChunk(chunk);
+                    offset = chunk_endpos;
 
-                        if (string.Equals(chunk.header.ret_code, "succ", StringComparison.OrdinalIgnoreCase))
-                        {
-                            result.SetErrorType(ArticleResult.ErrorType.Succ);
-                        }
-                        else
-                        {
-                            // offset was just advanced, so it is zero only when the parsed chunk
-                            // ended at position 0.
-                            ArticleResult.ErrorType error_type = offset == 0 ? ArticleResult.ErrorType.OnlyChunk :
-                                ArticleResult.ErrorType.Other;
-                            result.SetErrorType(error_type);
-                        }
+                    if (string.Equals(chunk.header.ret_code, "succ", StringComparison.OrdinalIgnoreCase))
+                    {
+                        result.SetErrorType(ArticleResult.ErrorType.Succ);
+                    }
+                    else
+                    {
+                        // offset was just advanced past the chunk, so it equals the chunk's length
+                        // only when the chunk is the first one.
+                        ArticleResult.ErrorType error_type = offset == chunk_len ? ArticleResult.ErrorType.OnlyChunk :
+                            ArticleResult.ErrorType.Other;
+                        result.SetErrorType(error_type);
                     }
 
                     chunk_endpos = ChunkEndPos(bin_stream, offset);

@@ -272,7 +272,10 @@ namespace Effidit
 					// Holding the lock while SaveText runs stops Add or Delete from changing data_
 					// during the write, because WriteText walks data_ without locking.
 					ok = block.SaveText(this);
-					unsaved_updates_ = 0;
+					if ( ok )
+					{
+						unsaved_updates_ = 0;
+					}
 				}
 			}
 

@@ -191,6 +191,11 @@ namespace Effidit
 				this.statusItemMain.Foreground = Brushes.Red;
 				this.statusItemMain.Text = is_en ? "Cannot find the specified text." : "找不到对应的文本";
 			}
+			else
+			{
+				this.statusItemMain.Foreground = default_foreground_;
+				this.statusItemMain.Text = "";
+			}
 		}
 	}
 }

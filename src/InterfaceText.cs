@@ -52,10 +52,10 @@ namespace Effidit
         public static string[] View = { "查看(_V)", "_View" };
         public static string[] Tools = { "工具(_T)", "_Tools" };
         /// <summary>
-        /// The access key sits on a different letter in each language: "(_T)" in Chinese, "Se_tup"
-        /// in English. Changing either one can clash with another top-level menu in that language.
+        /// The access key is U in both languages, as T belongs to Tools. Changing it can clash with
+        /// another top-level menu.
         /// </summary>
-        public static string[] Setup = { "设置(_T)", "Se_tup" };
+        public static string[] Setup = { "设置(_U)", "Set_up" };
         public static string[] Help = { "帮助(_H)", "_Help" };
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace Effidit
         public static string[] FileReloadWithEncoding = { "当前文件：切换编码方式重新加载", "Current File: Reload with Encoding" };
         public static string[] FileSave = { "保存 (_S)", "_Save" };
         public static string[] FileSaveWithEncoding = { "切换编码方式保存", "Save with Encoding" };
-        public static string[] FileSaveAs = { "另存为 (_O)...", "Save _As" };
+        public static string[] FileSaveAs = { "另存为 (_A)...", "Save _As" };
         public static string[] FileExport = { "导出...", "Export..." };
         public static string[] FileExit = { "退出", "Exit" };
 
@@ -336,8 +336,8 @@ namespace Effidit
             "风格：鲁迅", "Luxun style", "用鲁迅的风格进行表达", "11",
             "风格：爱情小说", "Romance novel style", "用爱情小说的风格进行表达", "11",
             null, null, "", "",
-            "添加比喻", "Luxun style", "添加比喻的修辞", "14",
-            "添加夸张", "Romance novel style", "添加夸张的修辞", "14" };
+            "添加比喻", "Add metaphors", "添加比喻的修辞", "14",
+            "添加夸张", "Add exaggeration", "添加夸张的修辞", "14" };
 
         /// <summary>
         /// This list uses the same four-string row layout as ZhRewritingPromptList, with English

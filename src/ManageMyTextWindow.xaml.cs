@@ -161,9 +161,9 @@ public partial class ManageMyTextWindow : Window
 
         var rec = win.TextRecord;
         // The update is skipped when the dialog returns a record equal to the original ignoring
-        // the text field.
+        // the time, which the dialog always renews.
         if (win.IsOK && rec != null && !string.IsNullOrEmpty(rec.str)
-            && !sel.Record.IsEqualTo(win.TextRecord, check_string: false))
+            && !sel.Record.IsEqualTo(win.TextRecord, include_time: false))
         {
             text_collection_.Update(text_key, win.TextRecord);
             SetMainListView();

@@ -203,7 +203,9 @@ namespace Effidit {
       if (ok) {
         lock (this) {
           ok = block.SaveText(this);
-          unsaved_updates_ = 0;
+          if (ok) {
+            unsaved_updates_ = 0;
+          }
         }
       }
       return ok;

@@ -152,7 +152,10 @@ namespace Effidit
                         output_lines.Add(para_open_token);
                         para_open_token = null;
                     }
+                    // text after a line of another type starts a new paragraph
+                    new_para_flag = true;
                 }
+                pre_type = type;
 
                 if (type == LineType.Heading)
                 {
@@ -160,7 +163,6 @@ namespace Effidit
                     string content_text = len >= 0 ? line.Substring(levelData.content_start, len) : "";
                     sb.AppendFormat ("<h{0}>{1}</h{0}>", levelData.level, content_text);
                     output_lines.Add(sb.ToString());
-                    pre_type = type;
                 }
                 else
                 {
@@ -175,7 +177,8 @@ namespace Effidit
                         para_open_token = "</p>";
                     }
 
-                    type = RenderLine(sb, line, ssc);
+                    // the line is trimmed, so its content starts at 0
+                    type = RenderLine(sb, line, new SpaceData());
                     if (esc >= 2)
                     {
                         sb.Append("<br>");
@@ -188,6 +191,11 @@ namespace Effidit
                 {
                     new_para_flag = true;
                 }
+            }
+
+            if (!String.IsNullOrEmpty(para_open_token))
+            {
+                output_lines.Add(para_open_token);
             }
 
             return output_lines;
@@ -389,7 +397,7 @@ namespace Effidit
             for (int i = content_start; i < line_str.Length; i++)
             {
                 char ch_s = line_str[i];
-                if (ch_s != ' ' || ch_s != '\t')
+                if (ch_s != ' ' && ch_s != '\t')
                 {
                     data.content_start = i;
                     break;

@@ -541,6 +541,7 @@ namespace Effidit
                     // and the Tag's high bits follow the input text language.
                     string text = is_zh_interface ? menu.zh_text : menu.en_text;
                     MenuItem new_item = CreateMenuItem(text);
+                    menu.item = new_item;
                     // The handler that receives this item decodes the Tag. If this packing is
                     // changed, every reader of the Tag has to change in the same way.
                     new_item.Tag = (tag_high << 16) | i;

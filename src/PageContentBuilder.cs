@@ -129,8 +129,8 @@ namespace Effidit
                 case WebPageDataType.WaitingMessage:
                     {
                         int lang_id = (int)(config_data_.InterfaceLanguage);
-                        // Unlike the simple-text case a null message is passed on;
-                        // DisplayWaitingMessage does not render it.
+                        // Unlike the simple-text case a null message is passed on, and the
+                        // page shows no text.
                         string msg = data.TextArray != null && lang_id < data.TextArray.Length ? data.TextArray[lang_id] : null;
                         DisplayWaitingMessage(web_browser, msg);
                     }
@@ -219,6 +219,7 @@ namespace Effidit
             AppendHeader(sb, null, null, true);
             //
             AppendBodyStart(sb);
+            sb.Append(text);
 
             sb.Append("</BODY></HTML>");
 

@@ -154,8 +154,8 @@ namespace Effidit
                     }
                     cur_word_len = 0;
 
-                    // 标点符号与空白符都算单词
-                    if (!is_ws)
+                    // 标点符号与空白符都算单词; not once the word just ended reaches the count
+                    if (!is_ws && word_num_k < word_num)
                     {
                         word_num_k++;
                         result_pos = i + 1;
@@ -200,8 +200,8 @@ namespace Effidit
                     }
                     cur_word_len = 0;
 
-                    // 标点符号与空白符都算单词
-                    if (!is_ws)
+                    // 标点符号与空白符都算单词; not once the word just ended reaches the count
+                    if (!is_ws && word_num_k < word_num)
                     {
                         word_num_k++;
                         result_pos = i;

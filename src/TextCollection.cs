@@ -30,10 +30,10 @@ namespace Effidit {
 
     /// <summary>
     /// Ordinal comparison that is case-sensitive; pass include_time as false to compare only the
-    /// content, and check_string as false to leave the text itself out.
+    /// content.
     /// </summary>
-    public bool IsEqualTo(TextRecord rec, bool include_time = true, bool check_string = true) {
-      return ((!check_string || string.Compare(str, rec.str) == 0)
+    public bool IsEqualTo(TextRecord rec, bool include_time = true) {
+      return (string.Compare(str, rec.str) == 0
               && string.Compare(remarks, rec.remarks) == 0
               && string.Compare(tags, rec.tags) == 0
               && (!include_time || time.Equals(rec.time)));
@@ -316,7 +316,9 @@ namespace Effidit {
       if (ok) {
         lock (this) {
           ok = block.SaveText(this);
-          unsaved_updates_ = 0;
+          if (ok) {
+            unsaved_updates_ = 0;
+          }
         }
       }
       return ok;
@@ -357,9 +359,9 @@ namespace Effidit {
     }
 
     private void AddToIndex(TextRecord rec, UInt64 key) {
-      // Tags are split on ',' and ';' and trimmed, so "a; b" indexes "a" and "b"; null tags throw
-      // here, and an empty fragment is indexed under "".
-      string[] tag_fragment_array = rec.tags.Split(",;".ToArray());
+      // Tags are split on ',' and ';' and trimmed, so "a; b" indexes "a" and "b"; null tags count
+      // as empty, and an empty fragment is indexed under "".
+      string[] tag_fragment_array = (rec.tags ?? "").Split(",;".ToArray());
       foreach (string t in tag_fragment_array) {
         string tag = t.Trim();
         List<UInt64> key_list = null;
@@ -382,7 +384,8 @@ namespace Effidit {
           TextRecord new_rec = new TextRecord();
           new_rec.Set(rec);
           data_.Remove(text_key);
-          data_.Add(new_key, new_rec);
+          // a record that already holds the new text is replaced by the edited one
+          data_[new_key] = new_rec;
         }
         BuildIndexInner();
       }

@@ -76,7 +76,8 @@ namespace Effidit
 
             try
             {
-                FileStream stream = new FileStream(file_path, FileMode.Open, FileAccess.Read);
+                // the using declaration closes the file when a read or decoding error is thrown too
+                using FileStream stream = new FileStream(file_path, FileMode.Open, FileAccess.Read);
 
                 FileEncoding file_encoding = SkipUnicodeBOM(stream);
                 if (file_encoding != null && file_encoding.Value != null)
@@ -148,7 +149,8 @@ namespace Effidit
                             sb.Append(chars, 0, decoder.GetChars(buf, line_start, i + 1 - line_start, chars, 0));
                             line_start = i + 1;
                             loaded_line_num++;
-                            loaded_bytes = sb.Length;
+                            // bytes read up to this line end, against the page's byte budget
+                            loaded_bytes = content.first_page.byte_count + line_start;
                             if (loaded_line_num >= max_lines)
                             {
                                 break;
@@ -219,7 +221,7 @@ namespace Effidit
 
             try
             {
-                FileStream stream = new FileStream(file_path, FileMode.Open, FileAccess.Read);
+                using FileStream stream = new FileStream(file_path, FileMode.Open, FileAccess.Read);
                 stream.Seek(cusor_page.offset + cusor_page.byte_count, SeekOrigin.Begin);
 
                 new_page.offset = stream.Position;
@@ -308,7 +310,7 @@ namespace Effidit
 
             try
             {
-                FileStream stream = new FileStream(file_path, FileMode.Open, FileAccess.Read);
+                using FileStream stream = new FileStream(file_path, FileMode.Open, FileAccess.Read);
                 stream.Seek(page_spec.offset, SeekOrigin.Begin);
 
                 int cur_num = stream.Read(buf, 0, buffer_len);
@@ -396,7 +398,7 @@ namespace Effidit
 
             try
             {
-                FileStream stream = new FileStream(file_path, FileMode.Open, FileAccess.Read);
+                using FileStream stream = new FileStream(file_path, FileMode.Open, FileAccess.Read);
                 stream.Seek(offset, SeekOrigin.Begin);
 
                 int cur_num = stream.Read(buf, 0, buffer_len);
@@ -460,7 +462,7 @@ namespace Effidit
 
         public static Encoding GetFileEncoding(string file_name, Encoding default_encoding)
         {
-            FileStream stream = new FileStream(file_name, FileMode.Open);
+            FileStream stream = new FileStream(file_name, FileMode.Open, FileAccess.Read);
             Encoding encoding = GetStreamEncoding(stream, default_encoding);
             stream.Close();
             return encoding;
@@ -471,7 +473,7 @@ namespace Effidit
             Encoding encoding = default_encoding;
             if (stream != null && stream.Length >= 2)
             {
-                long start_pos = stream.Seek(0, SeekOrigin.Begin);
+                long start_pos = stream.Position;
 
                 stream.Seek(0, SeekOrigin.Begin);
                 FileEncoding file_encoding = SkipUnicodeBOM(stream);

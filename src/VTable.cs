@@ -122,6 +122,7 @@ namespace Effidit
                 request_.text_piece = null;
                 request_.text_list = null;
                 request_.keyword_array = null;
+                request_.prompt = null;
             }
             lock (response_queue_)
             {

@@ -16,8 +16,9 @@ namespace Effidit
                 DirectorySecurity security = dir_info.GetAccessControl(AccessControlSections.All);
                 // Add the FileSystemAccessRule to the security settings. 
                 InheritanceFlags every_inheritance = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
-                FileSystemAccessRule rule_every_control = new FileSystemAccessRule("Everyone", FileSystemRights.FullControl, every_inheritance, PropagationFlags.None, AccessControlType.Allow);
-                FileSystemAccessRule rule_user_control = new FileSystemAccessRule("Users", FileSystemRights.FullControl, every_inheritance, PropagationFlags.None, AccessControlType.Allow);
+                // Everyone may read and run the files; only the account running setup may change them.
+                FileSystemAccessRule rule_every_control = new FileSystemAccessRule("Everyone", FileSystemRights.ReadAndExecute, every_inheritance, PropagationFlags.None, AccessControlType.Allow);
+                FileSystemAccessRule rule_user_control = new FileSystemAccessRule(WindowsIdentity.GetCurrent().User, FileSystemRights.FullControl, every_inheritance, PropagationFlags.None, AccessControlType.Allow);
                 bool modified;
                 security.ModifyAccessRule(AccessControlModification.Add, rule_every_control, out modified);
                 security.ModifyAccessRule(AccessControlModification.Add, rule_user_control, out modified);

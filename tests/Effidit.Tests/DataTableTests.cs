@@ -50,6 +50,16 @@ namespace Effidit.Tests
             TextCollection again = new TextCollection(true);
             Assert.True(again.Load(dir, "my_text.dat"));
             Assert.Single(again.FindByTag("#8"));
+
+            // a record given no tags is added and indexed like one with empty tags
+            int size = again.Size();
+            again.Add(new TextRecord { str = "No tags" });
+            Assert.Equal(size + 1, again.Size());
+            // an edit whose text another record holds replaces that record
+            again.Update(StringUtil.TextKey("Best regards"), new TextRecord { str = "See you", remarks = "mail", tags = "#9" });
+            Assert.Equal(size, again.Size());
+            Assert.Equal("mail", again.Find(StringUtil.TextKey("See you")).remarks);
+            Assert.Null(again.FindByTag("#8"));
         }
 
         [Fact]

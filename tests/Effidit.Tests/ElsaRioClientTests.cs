@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Effidit.Tests
@@ -110,6 +111,15 @@ namespace Effidit.Tests
             }
             Assert.True(count > 1);
             Assert.Equal("write about spring rain. rain spring about write.", text.ToString());
+
+            // chunks longer than the client's 4096-byte buffer, the last one too, are read whole
+            string word = new string('a', 5000);
+            ArticleResult long_result = new ArticleResult();
+            Task<bool> run = Task.Run(() => client_.GenerateArticle(long_result, "prompt_generation", word, ""));
+            Assert.True(run.Wait(TimeSpan.FromSeconds(30)), "the stream reader hangs");
+            Assert.True(run.Result);
+            Assert.Equal(ArticleResult.ErrorType.Succ, long_result.GetErrorType());
+            Assert.Equal(word, long_result.NextChunk().chunk.TrimEnd('.'));
         }
 
         [Fact]
@@ -201,6 +211,11 @@ namespace Effidit.Tests
             client_.ProcessElsarioReport(table, queue);
             string log = queue.ToList().Single();
             Assert.StartsWith("Fn: record_data, module: prompt_generation, ret_code: 0", log);
+
+            // a cleared table holds no request, one that carries only a prompt neither
+            table.PushRequest(new StdTaskRequest { fn = "record_data", prompt = "p" });
+            table.Clear();
+            Assert.Null(table.PopLatestRequest());
         }
 
         [Fact]
