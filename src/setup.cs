@@ -49,15 +49,17 @@ namespace Effidit
 
         public static void RemoveFileContextMenuItem(string item_name)
         {
+            RegistryKey key_shell = null;
             try
             {
-                RegistryKey key_shell = Registry.ClassesRoot.OpenSubKey("*\\shell", true); // means all file types
+                key_shell = Registry.ClassesRoot.OpenSubKey("*\\shell", true); // means all file types
                 if (key_shell == null) { key_shell = Registry.ClassesRoot.CreateSubKey("*\\shell"); }
                 key_shell.DeleteSubKeyTree(item_name);
                 key_shell.Close();
             }
             catch (Exception ex)
             {
+                if (key_shell != null) { key_shell.Close(); }
                 MessageBox.Show(string.Format("错误：{0}", ex.ToString()));
             }
         }
