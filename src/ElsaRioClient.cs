@@ -602,10 +602,6 @@ namespace Effidit
                     if (offset < bin_stream.Length)
                     {
                         int chunk_len = (int)bin_stream.Length - offset;
-                        if (chunk_len > buf.Length)
-                        {
-                            buf = new byte[chunk_len];
-                        }
                         bin_stream.Position = offset;
                         bin_stream.Read(buf, 0, chunk_len);
                         string chunk_str = System.Text.Encoding.UTF8.GetString(buf, 0, chunk_len);
@@ -624,6 +620,12 @@ namespace Effidit
                 // back.
                 bin_stream.Position = bin_stream.Length;
                 bin_stream.Write(buf, 0, len);
+                // buf grows to hold every byte not yet parsed, so a chunk of 4096 bytes or more,
+                // or the tail at end of stream, fits in it
+                if (bin_stream.Length - offset > buf.Length)
+                {
+                    buf = new byte[bin_stream.Length - offset];
+                }
 
                 //Chunk end pos
                 int chunk_endpos = ChunkEndPos(bin_stream, offset);
@@ -632,11 +634,6 @@ namespace Effidit
                 {
                     int chunk_len = chunk_endpos - offset;
 
-                    // A chunk of 4096 bytes or more gets a buffer that holds it
-                    if (chunk_len > buf.Length)
-                    {
-                        buf = new byte[chunk_len];
-                    }
                     bin_stream.Position = offset;
                     bin_stream.Read(buf, 0, chunk_len);
                     string chunk_str = System.Text.Encoding.UTF8.GetString(buf, 0, chunk_len);
