@@ -13,7 +13,7 @@ using System.Security.RightsManagement;
 namespace Effidit
 {
     /// <summary>
-    /// MainWindow.xaml 的交互逻辑
+    /// MainWindow 的事件注册与处理
     /// </summary>
     public partial class MainWindow : System.Windows.Window
     {

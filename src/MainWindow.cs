@@ -8,7 +8,7 @@ namespace Effidit {
     using Effidit.Impl;
 
     /// <summary>
-    /// Interaction logic for MainWindow.xaml
+    /// The main window's state; its parts are in the other MainWindow.*.cs files
     /// </summary>
     public partial class MainWindow : Window {
 

@@ -9,7 +9,7 @@ namespace Effidit
 {
     public partial class MainWindow : Window
     {
-        #region [0] 窗口框架
+        #region 窗口框架
         /// <summary>
         /// Every field is created by its initializer, before any constructor body runs, so
         /// InitializeComponent only nests and wires existing objects and never replaces one. The
@@ -45,7 +45,7 @@ namespace Effidit
         internal Button closeButton = new Button();
         #endregion
 
-        #region [1] 主工具栏
+        #region 主工具栏
         internal ToolBarPanel mainToolBarPanel = new ToolBarPanel();
         internal ToolBar mainToolBar = new ToolBar();
         internal Button newFileButton = new Button();
@@ -97,7 +97,7 @@ namespace Effidit
         internal Image imageTheme = new Image();
         #endregion
 
-        #region [2] 状态栏
+        #region 状态栏
         /// <summary>
         /// The five items are added in this order, which sets their left-to-right order on the bar.
         /// </summary>
@@ -109,7 +109,7 @@ namespace Effidit
         internal TextBlock statusItemEncoding = new TextBlock();
         #endregion
 
-        #region [3] 左侧面板
+        #region 左侧面板
         internal DockPanel leftPanel = new DockPanel();
         internal Menu topLeftMenu = new Menu();
         /// <summary>
@@ -161,7 +161,7 @@ namespace Effidit
         internal Image imageTheme2 = new Image();
         #endregion
 
-        #region [4] 子系统栏
+        #region 子系统栏
         internal Grid subSystemBarGrid = new Grid();
         internal Button arrangeTabsButton = new Button();
         internal Image imageArrangeTabs = new Image();
@@ -174,7 +174,7 @@ namespace Effidit
         internal TabControl mainTabControl = new TabControl();
         #endregion
 
-        #region [5] 编辑区
+        #region 编辑区
         internal Grid mainGrid = new Grid();
         internal TabControl subTabControl = new TabControl();
         internal TabItem subTabItemEdit = new TabItem();
@@ -210,7 +210,7 @@ namespace Effidit
         internal GridSplitter mainSplitter = new GridSplitter();
         #endregion
 
-        #region [6] 写作助手
+        #region 写作助手
         internal DockPanel assistantPane = new DockPanel();
         internal DockPanel assistantBar = new DockPanel();
         internal ToolBarTray writingAssistantToolBarPane = new ToolBarTray();
@@ -267,7 +267,7 @@ namespace Effidit
         internal ComboBox k2xTypeComboBox = new ComboBox();
         #endregion
 
-        #region [7] 即时提示
+        #region 即时提示
         internal DockPanel instantPanel = new DockPanel();
         /// <summary>
         /// The tips tab comes before the setup tab. Only the tips tab has content assigned here,
@@ -284,7 +284,7 @@ namespace Effidit
         internal CheckBox imeSetupCheckBoxSymbolEn = new CheckBox();
         #endregion
 
-        #region [8] 文本补全
+        #region 文本补全
         internal DockPanel prefixPanel = new DockPanel();
         internal Border prefixResultPage = new Border();
         /// <summary>
@@ -303,7 +303,7 @@ namespace Effidit
         internal WebBrowser prefixGenResultPage = new WebBrowser();
         #endregion
 
-        #region [9] 文本生成
+        #region 文本生成
         internal DockPanel textGenPanel = new DockPanel();
         internal TextBlock promptTextBlock = new TextBlock();
         internal Button textGenRandomButton = new Button();
@@ -335,12 +335,12 @@ namespace Effidit
         internal TextEditor textGenResultEditor = new TextEditor();
         #endregion
 
-        #region [10] 语法纠错
+        #region 语法纠错
         internal Border errorCorrectionPanel = new Border();
         internal WebBrowser errorCorrectionPage = new WebBrowser();
         #endregion
 
-        #region [11] 分句润色
+        #region 分句润色
         internal DockPanel polishingPanel = new DockPanel();
         internal Button rewritingClearButton = new Button();
         internal TextBlock inputSentenceTextBlock = new TextBlock();
@@ -388,7 +388,7 @@ namespace Effidit
         internal Image imagePolishingCopy3 = new Image();
         #endregion
 
-        #region [12] 关键词转文本
+        #region 关键词转文本
         internal DockPanel k2xPanel = new DockPanel();
         internal Button keywordExecuteButton = new Button();
         /// <summary>
@@ -415,12 +415,12 @@ namespace Effidit
         internal WebBrowser keywordGenResultPage = new WebBrowser();
         #endregion
 
-        #region [13] 文档查找
+        #region 文档查找
         internal Border docSearchPane = new Border();
         internal WebBrowser docSearchPage = new WebBrowser();
         #endregion
 
-        #region [14] 翻译与诗词
+        #region 翻译与诗词
         internal DockPanel advFnPanel = new DockPanel();
         internal StackPanel translationSetupPane = new StackPanel();
         internal TextBlock translationSourceTextBlock = new TextBlock();
@@ -444,7 +444,7 @@ namespace Effidit
         internal WebBrowser advResultPage = new WebBrowser();
         #endregion
 
-        #region [15] 反馈与浮动窗口
+        #region 反馈与浮动窗口
         internal DockPanel feedbackPanel = new DockPanel();
         internal Button buttonThumbsDown = new Button();
         internal Image imageThumbsDown = new Image();
