@@ -68,10 +68,9 @@ namespace Effidit
     /// <summary>None (0) is the state of a content that loaded.</summary>
     public enum FileLoadingError { None, Unknown, LongLine }
 
-    /// <summary>Markdown and MarkDown are one type under two names.</summary>
     public enum FileType
     {
-        Unknown, Std, Markdown, MarkDown = Markdown, Pdf, Binary, Table, Xml, Json
+        Unknown, Std, Markdown, Pdf, Binary, Table, Xml, Json
     }
 
     /// <summary>Markdown line kinds; Unknown must stay 0.</summary>
@@ -211,7 +210,7 @@ namespace Effidit
     /// <summary>Base of every response; type_id is set by the client, not sent by the server.</summary>
     public class ElsaRioResponse
     {
-        public StdResponeHeader header;
+        public StdResponseHeader header;
         public ElsarioResponseType type_id;
 
         public ElsaRioResponse() { }

@@ -18,7 +18,7 @@ namespace Effidit
         // 显示主体的地方
         public TabControl SubTabControl;
         // 翻页容器
-        public PageNavigationControls PageMavigationControls;
+        public PageNavigationControls PageNavigationControls;
         // 横向滚动条
         public ScrollBar HScrollBar;
         // 纵向滚动条

@@ -79,7 +79,7 @@ namespace Effidit
             // Only Markdown, Xml and Json files have a preview. A null file_data throws here.
             switch (file_data.type)
             {
-                case FileType.MarkDown:
+                case FileType.Markdown:
                 case FileType.Xml:
                 case FileType.Json:
                     return true;

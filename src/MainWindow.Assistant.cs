@@ -65,9 +65,9 @@ namespace Effidit
             web_view_group_.AdvResults.browser = advResultPage;
             web_view_group_.BilingualDictResults.browser = keywordGenResultPage;
 
-            streaming_result_pages_[0].Init(new ArticleResult(), textGenResultEditor, textGenResultScroolBarV, textGenStatusBar);
-            streaming_result_pages_[1].Init(new ArticleResult(), polishingResultEditor, polishingResultScroolBarV, null);
-            streaming_result_pages_[2].Init(new ArticleResult(), polishingResultEditor2, polishingResultScroolBarV2, null);
+            streaming_result_pages_[0].Init(new ArticleResult(), textGenResultEditor, textGenResultScrollBarV, textGenStatusBar);
+            streaming_result_pages_[1].Init(new ArticleResult(), polishingResultEditor, polishingResultScrollBarV, null);
+            streaming_result_pages_[2].Init(new ArticleResult(), polishingResultEditor2, polishingResultScrollBarV2, null);
             foreach (StreamingResultPage page in streaming_result_pages_)
             {
                 page.SetupTextEditor(main_config_, color_theme_, main_config_.Preferences.default_font_size);
@@ -76,7 +76,7 @@ namespace Effidit
             }
             polishingResultEditor3.IsReadOnly = true;
             polishingResultEditor3.WordWrap = true;
-            polishingResultScroolBarV3.Visibility = Visibility.Collapsed;
+            polishingResultScrollBarV3.Visibility = Visibility.Collapsed;
             polishingResultPane3.Visibility = Visibility.Collapsed;
 
             // the candidate popup of the input method
@@ -627,7 +627,7 @@ namespace Effidit
             }
         }
 
-        private void TextGenResultScroolBarV2_Scroll(object sender, ScrollEventArgs ev)
+        private void TextGenResultScrollBarV2_Scroll(object sender, ScrollEventArgs ev)
         {
             streaming_result_pages_[2].OnVerticalScroll(ev);
         }

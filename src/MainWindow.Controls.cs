@@ -116,7 +116,7 @@ namespace Effidit
         /// This one item is the only top-level entry of topLeftMenu. The six left menu items are
         /// its children, in the order they are added.
         /// </summary>
-        internal MenuItem lefMenuItemRoot = new MenuItem();
+        internal MenuItem leftMenuItemRoot = new MenuItem();
         internal MenuItem leftMenuItemUIModeAndTheme = new MenuItem();
         internal MenuItem leftMenuItemFile = new MenuItem();
         internal MenuItem leftMenuItemEdit = new MenuItem();
@@ -198,9 +198,9 @@ namespace Effidit
         internal Border mainEditorBorder = new Border();
         internal Grid mainEditorHolder = new Grid();
         internal TextEditor avalonEdit = new TextEditor();
-        internal ScrollBar mainEditorScroolBarV = new ScrollBar();
-        internal ScrollBar mainGridScroolBarV = new ScrollBar();
-        internal ScrollBar mainEditorScroolBarH = new ScrollBar();
+        internal ScrollBar mainEditorScrollBarV = new ScrollBar();
+        internal ScrollBar mainGridScrollBarV = new ScrollBar();
+        internal ScrollBar mainEditorScrollBarH = new ScrollBar();
         internal DockPanel mainDockPanel = new DockPanel();
         internal Canvas lineNumberCtrl = new Canvas();
         /// <summary>
@@ -331,7 +331,7 @@ namespace Effidit
         internal Border textGenPane = new Border();
         internal WebBrowser textGenPage = new WebBrowser();
         internal Border textGenResultPane = new Border();
-        internal ScrollBar textGenResultScroolBarV = new ScrollBar();
+        internal ScrollBar textGenResultScrollBarV = new ScrollBar();
         internal TextEditor textGenResultEditor = new TextEditor();
         #endregion
 
@@ -371,18 +371,18 @@ namespace Effidit
         internal RowDefinition polishingResultRow3 = new RowDefinition();
         internal TextBlock polishingResTextBlock1 = new TextBlock();
         internal Border polishingResultPane1 = new Border();
-        internal ScrollBar polishingResultScroolBarV = new ScrollBar();
+        internal ScrollBar polishingResultScrollBarV = new ScrollBar();
         internal TextEditor polishingResultEditor = new TextEditor();
         internal Button polishingCopyButton1 = new Button();
         internal Image imagePolishingCopy1 = new Image();
         internal TextBlock polishingResTextBlock2 = new TextBlock();
         internal Border polishingResultPane2 = new Border();
-        internal ScrollBar polishingResultScroolBarV2 = new ScrollBar();
+        internal ScrollBar polishingResultScrollBarV2 = new ScrollBar();
         internal TextEditor polishingResultEditor2 = new TextEditor();
         internal Button polishingCopyButton2 = new Button();
         internal Image imagePolishingCopy2 = new Image();
         internal Border polishingResultPane3 = new Border();
-        internal ScrollBar polishingResultScroolBarV3 = new ScrollBar();
+        internal ScrollBar polishingResultScrollBarV3 = new ScrollBar();
         internal TextEditor polishingResultEditor3 = new TextEditor();
         internal Button polishingCopyButton3 = new Button();
         internal Image imagePolishingCopy3 = new Image();
@@ -602,13 +602,13 @@ namespace Effidit
             #endregion
 
             #region 左侧面板
-            topLeftMenu.Items.Add(lefMenuItemRoot);
-            lefMenuItemRoot.Items.Add(leftMenuItemUIModeAndTheme);
-            lefMenuItemRoot.Items.Add(leftMenuItemFile);
-            lefMenuItemRoot.Items.Add(leftMenuItemEdit);
-            lefMenuItemRoot.Items.Add(leftMenuItemView);
-            lefMenuItemRoot.Items.Add(leftMenuItemTools);
-            lefMenuItemRoot.Items.Add(leftMenuItemHelp);
+            topLeftMenu.Items.Add(leftMenuItemRoot);
+            leftMenuItemRoot.Items.Add(leftMenuItemUIModeAndTheme);
+            leftMenuItemRoot.Items.Add(leftMenuItemFile);
+            leftMenuItemRoot.Items.Add(leftMenuItemEdit);
+            leftMenuItemRoot.Items.Add(leftMenuItemView);
+            leftMenuItemRoot.Items.Add(leftMenuItemTools);
+            leftMenuItemRoot.Items.Add(leftMenuItemHelp);
 
             leftToolBarPanel.ToolBars.Add(leftToolBar);
             leftToolBarNewFile.Content = imageFileNew2;

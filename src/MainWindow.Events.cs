@@ -88,11 +88,11 @@ namespace Effidit
             menuItemRewritingPrompts.PreviewMouseDown += MenuItemRewritingPrompts_PreviewMouseDown;
 
             // 文本生成
-            mainEditorScroolBarV.Scroll += MainEditorScroolBarV_Scroll;
-            mainGridScroolBarV.Scroll += MainGridScroolBarV_Scroll;
-            textGenResultScroolBarV.Scroll += TextGenResultScroolBarV_Scroll;
-            polishingResultScroolBarV.Scroll += TextGenResultScroolBarV1_Scroll;
-            polishingResultScroolBarV2.Scroll += TextGenResultScroolBarV2_Scroll;
+            mainEditorScrollBarV.Scroll += MainEditorScrollBarV_Scroll;
+            mainGridScrollBarV.Scroll += MainGridScrollBarV_Scroll;
+            textGenResultScrollBarV.Scroll += TextGenResultScrollBarV_Scroll;
+            polishingResultScrollBarV.Scroll += TextGenResultScrollBarV1_Scroll;
+            polishingResultScrollBarV2.Scroll += TextGenResultScrollBarV2_Scroll;
 
             // Only the tabs that exist at this point get editor events here.
             for (int i = 0, n = main_tabs_.TabCount(); i < n; ++i)
@@ -374,11 +374,11 @@ namespace Effidit
             // visible when focus is on that editor's scroll bar or copy button, so clicking the
             // button does not hide it.
             bool show_1 = (polishingResultEditor.TextArea.IsFocused && (polishingResultEditor.Document.TextLength > 0))
-                || (polishingResultScroolBarV.IsFocused || polishingCopyButton1.IsFocused);
+                || (polishingResultScrollBarV.IsFocused || polishingCopyButton1.IsFocused);
             bool show_2 = (polishingResultEditor2.TextArea.IsFocused && (polishingResultEditor2.Document.TextLength > 0))
-                || (polishingResultScroolBarV2.IsFocused || polishingCopyButton2.IsFocused);
+                || (polishingResultScrollBarV2.IsFocused || polishingCopyButton2.IsFocused);
             bool show_3 = (polishingResultEditor3.TextArea.IsFocused && (polishingResultEditor3.Document.TextLength > 0))
-                || (polishingResultScroolBarV3.IsFocused || polishingCopyButton3.IsFocused);
+                || (polishingResultScrollBarV3.IsFocused || polishingCopyButton3.IsFocused);
             polishingCopyButton1.Visibility = show_1 ? Visibility.Visible : Visibility.Collapsed;
             polishingCopyButton2.Visibility = show_2 ? Visibility.Visible : Visibility.Collapsed;
             polishingCopyButton3.Visibility = show_3 ? Visibility.Visible : Visibility.Collapsed;
@@ -709,24 +709,24 @@ namespace Effidit
             }
         }
 
-        private void MainEditorScroolBarV_Scroll(object sender, System.Windows.Controls.Primitives.ScrollEventArgs ev)
+        private void MainEditorScrollBarV_Scroll(object sender, System.Windows.Controls.Primitives.ScrollEventArgs ev)
         {
             main_tabs_.OnVerticalScroll(ev);
         }
 
-        private void MainGridScroolBarV_Scroll(object sender, System.Windows.Controls.Primitives.ScrollEventArgs ev)
+        private void MainGridScrollBarV_Scroll(object sender, System.Windows.Controls.Primitives.ScrollEventArgs ev)
         {
             main_tabs_.OnGridVerticalScroll(ev);
         }
 
-        private void TextGenResultScroolBarV_Scroll(object sender, System.Windows.Controls.Primitives.ScrollEventArgs ev)
+        private void TextGenResultScrollBarV_Scroll(object sender, System.Windows.Controls.Primitives.ScrollEventArgs ev)
         {
             // Page 0 is the text generation result, and page 1 is driven by the first rewriting
             // result scroll bar.
             streaming_result_pages_[0].OnVerticalScroll(ev);
         }
 
-        private void TextGenResultScroolBarV1_Scroll(object sender, System.Windows.Controls.Primitives.ScrollEventArgs ev)
+        private void TextGenResultScrollBarV1_Scroll(object sender, System.Windows.Controls.Primitives.ScrollEventArgs ev)
         {
             streaming_result_pages_[1].OnVerticalScroll(ev);
         }

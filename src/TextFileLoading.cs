@@ -203,7 +203,7 @@ namespace Effidit
                 return false;
             }
 
-            FilePageSpec cusor_page = page_list[page_list.Count - 1];
+            FilePageSpec cursor_page = page_list[page_list.Count - 1];
 
             List<FilePageSpec> new_page_list = new List<FilePageSpec>();
             foreach (var page_spec in page_list)
@@ -217,12 +217,12 @@ namespace Effidit
             byte[] buf = new byte[buf_len];
 
             FilePageSpec new_page = new FilePageSpec();
-            new_page.start_line = cusor_page.start_line + cusor_page.line_count;
+            new_page.start_line = cursor_page.start_line + cursor_page.line_count;
 
             try
             {
                 using FileStream stream = new FileStream(file_path, FileMode.Open, FileAccess.Read);
-                stream.Seek(cusor_page.offset + cusor_page.byte_count, SeekOrigin.Begin);
+                stream.Seek(cursor_page.offset + cursor_page.byte_count, SeekOrigin.Begin);
 
                 new_page.offset = stream.Position;
 

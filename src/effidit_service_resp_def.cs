@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Effidit
 {
-public class StdResponeHeader
+public class StdResponseHeader
 {
     public string ret_code;
     public string ret_msg;

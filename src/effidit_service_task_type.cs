@@ -157,7 +157,7 @@ public class ErrorCorrectionResponse : ElsaRioResponse
 
 public class ArticleResultChunk
 {
-    public StdResponeHeader header;
+    public StdResponseHeader header;
     public string chunk;
 }
 

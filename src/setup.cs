@@ -9,7 +9,7 @@ namespace Effidit
 {
     public class Setup
     {
-        public static void AddSecurityControll2Folder(DirectoryInfo dir_info)
+        public static void AddSecurityControlToFolder(DirectoryInfo dir_info)
         {
             try
             {
@@ -17,10 +17,10 @@ namespace Effidit
                 // Add the FileSystemAccessRule to the security settings. 
                 InheritanceFlags every_inheritance = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
                 // Everyone may read and run the files; only the account running setup may change them.
-                FileSystemAccessRule rule_every_control = new FileSystemAccessRule("Everyone", FileSystemRights.ReadAndExecute, every_inheritance, PropagationFlags.None, AccessControlType.Allow);
+                FileSystemAccessRule rule_everyone_read = new FileSystemAccessRule("Everyone", FileSystemRights.ReadAndExecute, every_inheritance, PropagationFlags.None, AccessControlType.Allow);
                 FileSystemAccessRule rule_user_control = new FileSystemAccessRule(WindowsIdentity.GetCurrent().User, FileSystemRights.FullControl, every_inheritance, PropagationFlags.None, AccessControlType.Allow);
                 bool modified;
-                security.ModifyAccessRule(AccessControlModification.Add, rule_every_control, out modified);
+                security.ModifyAccessRule(AccessControlModification.Add, rule_everyone_read, out modified);
                 security.ModifyAccessRule(AccessControlModification.Add, rule_user_control, out modified);
                 // Set the new access settings.
                 dir_info.SetAccessControl(security);
@@ -29,7 +29,7 @@ namespace Effidit
             {
                 MessageBox.Show(ex.ToString());
             }
-        } // AddSecurityControll
+        }
 
 
         public static void AddFileContextMenuItem(string item_name, string associated_app_path)
@@ -67,9 +67,7 @@ namespace Effidit
 
         public static bool EnsureAdmin()
         {
-            bool is_admin = IsAdministrator();
-            if(is_admin) { return is_admin; }
-            return false;
+            return IsAdministrator();
         }
         public static bool IsAdministrator()
         {
