@@ -127,9 +127,7 @@ namespace Effidit
 
         public static EffiditResId PolishingResultId(bool is_rewriting)
         {
-            var result_id = is_rewriting ? EffiditResId.Sentence_Rewriting : EffiditResId.Sentence_Expansion;
-
-            return result_id;
+            return is_rewriting ? EffiditResId.Sentence_Rewriting : EffiditResId.Sentence_Expansion;
         }
 
         /// <summary>
