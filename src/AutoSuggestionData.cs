@@ -52,12 +52,12 @@ namespace Effidit
 				 * 调字条目的分数：
 				 * weight1 >= 3 时依次使用第一、第二档分数，否则依次使用第二、第三档分数。
 				 */
-				float item_threhold_score2 = count > 2 ? src_items[2].score : 0;
-				float item_threhold_score4 = count > 4 ? src_items[4].score : 0;
+				float item_threshold_score2 = count > 2 ? src_items[2].score : 0;
+				float item_threshold_score4 = count > 4 ? src_items[4].score : 0;
 				float[] score = new float[3];
 				score[0] = max_weight * 1.5f + 0.1f;
-				score[1] = Math.Max(max_weight / 2, item_threhold_score2);
-				score[2] = Math.Max(max_weight / 4, item_threhold_score4);
+				score[1] = Math.Max(max_weight / 2, item_threshold_score2);
+				score[2] = Math.Max(max_weight / 4, item_threshold_score4);
 
 				for(int idx = 0; idx < 2; idx += 1)
 				{
@@ -120,15 +120,15 @@ namespace Effidit
 			for(int idx = 0; idx < appended_items.Count; idx += 1)
 			{
 				StdResponseItem appended_item = appended_items[idx];
-				int ntf_score_idx;
-				for(ntf_score_idx = 0; ntf_score_idx < Items.Count; ntf_score_idx += 1)
+				int insert_idx;
+				for(insert_idx = 0; insert_idx < Items.Count; insert_idx += 1)
 				{
-					if(Items[ntf_score_idx].score <= appended_item.score)
+					if(Items[insert_idx].score <= appended_item.score)
 					{
 						break;
 					}
 				}
-				Items.Insert(ntf_score_idx, appended_item);
+				Items.Insert(insert_idx, appended_item);
 			}
 		}
 	}

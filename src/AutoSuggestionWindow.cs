@@ -2,8 +2,6 @@ using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Folding;
 using ICSharpCode.AvalonEdit.Highlighting;
-using ICSharpCode.AvalonEdit.Document;
-using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit.Rendering;
 
 using System;
@@ -566,7 +564,7 @@ namespace Effidit
 
         public bool ApplySuggestion(int sel_idx, MainTabItem current_tab) {
             var ime_data = elsario_data_.ime;
-            bool ime_selected_with_partical_text = false;
+            bool ime_selected_with_partial_text = false;
 
             var editor = current_tab.text_editor;
 
@@ -654,14 +652,14 @@ namespace Effidit
                     ime_data.offset_range.start = ime_data.offset_range.end;
                 }
                 editor.TextArea.TextView.LineTransformers[1] = new SimpleLineColorizer(0, 0, null, null);
-                ime_selected_with_partical_text = is_partial_select;
+                ime_selected_with_partial_text = is_partial_select;
             }
 
-            return ime_selected_with_partical_text;
+            return ime_selected_with_partial_text;
         }
         public bool ApplySuggestion(int sel_idx, RichTextBox rtb) {
             var ime_data = elsario_data_.ime;
-            bool ime_selected_with_partical_text = false;
+            bool ime_selected_with_partial_text = false;
 
             var core_data = core_data_;
 
@@ -718,10 +716,10 @@ namespace Effidit
                 else {
                     ime_data.text_range.start = rtb.CaretPosition;
                 }
-                ime_selected_with_partical_text = is_partial_select;
+                ime_selected_with_partial_text = is_partial_select;
             }
 
-            return ime_selected_with_partical_text;
+            return ime_selected_with_partial_text;
         }
     }
 }

@@ -672,16 +672,16 @@ namespace Effidit
                     char ch = word[0];
                     if (char.IsPunctuation(ch) || char.IsSymbol(ch))
                     {
-                        List<SymbolImeItem> lst;
+                        List<SymbolImeItem> symbol_list;
 
                         // replace first
-                        if (ime_data.symbol_data.TryGetValue(ch, out lst) && lst != null && lst.Count > 0)
+                        if (ime_data.symbol_data.TryGetValue(ch, out symbol_list) && symbol_list != null && symbol_list.Count > 0)
                         {
-                            // handle speical single chars
-                            string sw = ImeHanleSpecialChar(ch, caret_offset, tab_data);
-                            if (sw == null) sw = lst[0].str;
+                            // handle special single chars
+                            string symbol = ImeHandleSpecialChar(ch, caret_offset, tab_data);
+                            if (symbol == null) symbol = symbol_list[0].str;
 
-                            text_editor.Document.Replace(range_start, caret_offset - range_start, sw);
+                            text_editor.Document.Replace(range_start, caret_offset - range_start, symbol);
                         }
 
                         // backward
@@ -766,17 +766,17 @@ namespace Effidit
             return text_piece;
         }
 
-        static private string ImeHanleSpecialChar(char ch, int sel_offset, MainTabItem tab_data)
+        static private string ImeHandleSpecialChar(char ch, int sel_offset, MainTabItem tab_data)
         {
             var text_editor = tab_data.text_editor;
 
 
-            string sw = null;
+            string symbol = null;
 
             // Only '.', '"' and '\'' with at least one char before them get special handling; null
             // means the first symbol mapping is used.
             if (!(sel_offset > 0 && (ch == '.' || ch == '"' || ch == '\'')))
-                return sw;
+                return symbol;
 
             // handle the decimal case. e.g. 3.14
             int last_offset = sel_offset - 1;
@@ -789,7 +789,7 @@ namespace Effidit
             // just deleted at this spot, it becomes "。" instead, letting the user toggle.
             if (ch == '.' && last_ch >= '0' && last_ch <= '9')
             {
-                sw = (del_ch == '.' && is_same_delete_site) ? "。" : ".";
+                symbol = (del_ch == '.' && is_same_delete_site) ? "。" : ".";
             }
             else if (ch == '"' || ch == '\'')
             {
@@ -803,11 +803,11 @@ namespace Effidit
                 // quote, so the user can toggle.
                 if (del_ch == left_ch && is_same_delete_site)
                 {
-                    sw = right;
+                    symbol = right;
                 }
                 else if (del_ch == right_ch && is_same_delete_site)
                 {
-                    sw = left;
+                    symbol = left;
                 }
                 else
                 {
@@ -816,8 +816,8 @@ namespace Effidit
                     // Looks back at most 500 chars for the nearest curly quote of the same kind. A
                     // left quote yields a right one; anything else, or no quote at all, yields a
                     // left one.
-                    int len = Math.Max(0, last_offset - 500);
-                    var str = text_editor.Document.GetText(len, last_offset - len);
+                    int start = Math.Max(0, last_offset - 500);
+                    var str = text_editor.Document.GetText(start, last_offset - start);
                     for (int i = str.Length - 1; i >= 0; --i)
                     {
                         char c = str[i];
@@ -828,11 +828,11 @@ namespace Effidit
                         }
                     }
 
-                    sw = (first == left_ch) ? right : left;
+                    symbol = (first == left_ch) ? right : left;
                 }
             }
 
-            return sw;
+            return symbol;
         }
 
         static public Segment GetSegmentForWritingAssistant(TextEditor text_editor)
@@ -915,10 +915,6 @@ namespace Effidit
             }
 
             return seg;
-        }
-
-        private void Temp()
-        {
         }
 
         static public string GetTextForSearch(TextEditor text_editor, int max_len)

@@ -229,9 +229,9 @@ namespace Effidit
 				
 				// append to existing pinyin phrase data
 				{
-					// FetechDelta clears the in-memory delta, so these phrases now live only in
+					// FetchDelta clears the in-memory delta, so these phrases now live only in
 					// delta.dat until the merge below succeeds.
-					var phrases = ime.adjustment_data.FetechDelta();
+					var phrases = ime.adjustment_data.FetchDelta();
 					ImeAdjustmentData.AppendItemsToFile(delta_path, phrases);
 
 					// Check the file size and determine whether to save

@@ -10,9 +10,9 @@ namespace Effidit
     public class FindOptions
     {
         private bool is_case_sensitive_ = false;
-        private bool is_whole_word_only = false;
+        private bool is_whole_word_only_ = false;
         public bool IsCaseSensitive { get { return is_case_sensitive_; } set { is_case_sensitive_ = value; } }
-        public bool IsWholeWordOnly { get { return is_whole_word_only; } set { is_whole_word_only = value; } }
+        public bool IsWholeWordOnly { get { return is_whole_word_only_; } set { is_whole_word_only_ = value; } }
 
         public FindOptions() { }
     }

@@ -152,7 +152,7 @@ namespace Effidit
 		/// Fetch all delta data out, and clear the delta phrases buffer dict
 		/// </summary>
 		/// <returns></returns>
-		public List<ImeItemEx> FetechDelta()
+		public List<ImeItemEx> FetchDelta()
 		{
 			// Returns null rather than an empty list when the data is not ready.
 			if ( !IsDataReady() ) return null;

@@ -229,12 +229,12 @@ namespace Effidit {
       // 替换
       bool isSameText = current_editor_.SelectionLength == text_to_find.Length;
       if (isSameText) {
-        string text1 = current_editor_.Document.GetText(current_editor_.SelectionStart,
+        string selected_text = current_editor_.Document.GetText(current_editor_.SelectionStart,
                        current_editor_.SelectionLength);
         StringComparison stringComparison = options.IsCaseSensitive
                        ? StringComparison.Ordinal
                        : StringComparison.OrdinalIgnoreCase;
-        isSameText = text_to_find.Equals(text1, stringComparison);
+        isSameText = text_to_find.Equals(selected_text, stringComparison);
       }
       if (isSameText) {
         current_editor_.Document.Replace(current_editor_.SelectionStart,
