@@ -92,10 +92,10 @@ namespace Effidit
         /// </summary>
         public string IdToName(DomainId id, LanguageId lang_id)
         {
-            Dictionary<DomainId, string> ary_name = lang_id == LanguageId.Zh ? id_to_zh_name_ : id_to_en_name_;
+            Dictionary<DomainId, string> name_map = lang_id == LanguageId.Zh ? id_to_zh_name_ : id_to_en_name_;
 
             string name;
-            if (!ary_name.TryGetValue(id, out name))
+            if (!name_map.TryGetValue(id, out name))
                 return "";
             else
                 return name;

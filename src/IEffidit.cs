@@ -125,7 +125,7 @@ namespace Effidit
         ChangeFontColor,
         Italic,
         ChangeIconType,
-        // Complition
+        // Completion
         Argument,
         CheckDoc,
         BuildArgument,
@@ -180,15 +180,15 @@ namespace Effidit
         /// map_area_layer defaults to -1 here and in the Get methods below; setting defaults to
         /// null and query_cmd to NONE.
         /// </summary>
-        string Config(EidtOptions options, int map_area_layer = -1, string setting = null, UiCmdId query_cmd = UiCmdId.NONE);
+        string Config(EditOptions options, int map_area_layer = -1, string setting = null, UiCmdId query_cmd = UiCmdId.NONE);
 
-        string GetEidtOptions(int map_area_layer = -1);
+        string GetEditOptions(int map_area_layer = -1);
 
         string GetStyleOption(int map_area_layer = -1);
 
-        string GetEidtPolicy(int map_area_layer = -1);
+        string GetEditPolicy(int map_area_layer = -1);
 
-        string GetEidtTheme();
+        string GetEditTheme();
 
         int GetPackageCode();
 

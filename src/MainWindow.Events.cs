@@ -97,8 +97,8 @@ namespace Effidit
             // Only the tabs that exist at this point get editor events here.
             for (int i = 0, n = main_tabs_.TabCount(); i < n; ++i)
             {
-                MainTabItem mtitem = main_tabs_.GetTab(i);
-                RegisterEvents(mtitem.text_editor);
+                MainTabItem tab = main_tabs_.GetTab(i);
+                RegisterEvents(tab.text_editor);
             }
 
             RegisterEvents(textGenResultEditor, true);
@@ -237,21 +237,21 @@ namespace Effidit
             // The star order in this array sets the rating. The first star gives 0 and the fifth
             // gives 4, so the rating is zero-based.
             Button[] stars = new Button[] { buttonStar1, buttonStar2, buttonStar3, buttonStar4, buttonStar5 };
-            int k1 = -1;
+            int rate = -1;
             for (int i = 0; i < stars.Length; ++i)
             {
                 if (sender == stars[i])
                 {
-                    k1 = i;
+                    rate = i;
                     break;
                 }
             }
             // A sender that is not one of the five stars is ignored, and no feedback is recorded.
-            if (k1 >= 0)
+            if (rate >= 0)
             {
                 int lang_id = (int)main_config_.InterfaceLanguage;
                 StreamingResultPage page = streaming_result_pages_[0];
-                page.Rate = k1;
+                page.Rate = rate;
                 textGenStatusBar.Text = InterfaceText.FeedbackAck[lang_id];
 
                 // The rating is queued as a "record_data" request together with the prompt, the

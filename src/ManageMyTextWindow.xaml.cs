@@ -76,8 +76,8 @@ public partial class ManageMyTextWindow : Window
 
     private void ImportExamplesButton_Click(object sender, RoutedEventArgs ev)
     {
-        List<TextRecord> sens = TextCollection.ExampleSentences_Zh();
-        text_collection_.Add(sens);
+        List<TextRecord> sentences = TextCollection.ExampleSentences_Zh();
+        text_collection_.Add(sentences);
         SetMainListView();
     }
 

@@ -101,18 +101,18 @@ public partial class WritingAssistantSetupWindow : System.Windows.Window {
         string msec_text = is_en ? " ms" : "毫秒";
         string sec_text = is_en ? " sec" : "秒";
         foreach (int ms in en_ime_delay_list_) {
-            string con = null;
+            string item_text = null;
             if (ms == 0) {
-                con = is_en ? "0 (No delay)" : "0 (无延迟)";
+                item_text = is_en ? "0 (No delay)" : "0 (无延迟)";
             } else if (ms == int.MaxValue) {
-                con = is_en ? "No suggestion" : "不显示下拉提示";
+                item_text = is_en ? "No suggestion" : "不显示下拉提示";
             } else if (ms >= 1000) {
                 // Values of 1000 and above show in seconds, e.g. 1500 becomes "1.5 sec".
-                con = $"{ms / 1000.0}{sec_text}";
+                item_text = $"{ms / 1000.0}{sec_text}";
             } else {
-                con = $"{ms}{msec_text}";
+                item_text = $"{ms}{msec_text}";
             }
-            comboSuggestionDelay.Items.Add(con);
+            comboSuggestionDelay.Items.Add(item_text);
             if (config_.ElsaRioConfig.ime.en_delay == ms) {
                 comboSuggestionDelay.SelectedIndex = comboSuggestionDelay.Items.Count - 1;
             }
@@ -172,7 +172,7 @@ public partial class WritingAssistantSetupWindow : System.Windows.Window {
         DomainId domain_id = config_.ElsaRioConfig.domain;
         DomainMap domain_map = config_.GetDomainMap();
 
-        var cre_smart_config = config_.ElsaRioConfig;
+        var elsario_config = config_.ElsaRioConfig;
 
         // window title
         Title = is_en ? "AI Writing Assistant Configuration" : "智能创作助手设置";
@@ -212,7 +212,7 @@ public partial class WritingAssistantSetupWindow : System.Windows.Window {
             comboErrorDetectionMode.Items[1] = InterfaceText.ErrorDetectionOption2[lang_index];
             // This is where the error detection combo first gets a selection, since the
             // constructor only adds its items.
-            comboErrorDetectionMode.SelectedIndex = cre_smart_config.enable_auto_error_detection ? 1 : 0;
+            comboErrorDetectionMode.SelectedIndex = elsario_config.enable_auto_error_detection ? 1 : 0;
             handle_combo_event_ = true;
         }
         // do NOT set combobox content again, we did once in the constructor

@@ -55,10 +55,10 @@ namespace Effidit
 			page_builder_.Initialize(config_, color_theme_);
 			color_theme_.GetBrushTable(InterfaceTheme.Light);
 			bool is_en = (config_.Preferences.interface_lang == LanguageId.En);
-			SolidColorBrush dodger_blue = new SolidColorBrush(Colors.DarkBlue);
-			this.addWordButton.Foreground = dodger_blue;
-			this.searchButton.Foreground = dodger_blue;
-			this.searchWordButton.Foreground = dodger_blue;
+			SolidColorBrush dark_blue = new SolidColorBrush(Colors.DarkBlue);
+			this.addWordButton.Foreground = dark_blue;
+			this.searchButton.Foreground = dark_blue;
+			this.searchWordButton.Foreground = dark_blue;
 			this.Title = is_en ? "Manage My Error Correction Data" : "管理我的纠错数据";
 			this.mainTab1.Header = is_en ? "Ignored errors" : "错误忽略信息";
 			this.mainTab2.Header = is_en ? "Word dictionary" : "自定义词库";
