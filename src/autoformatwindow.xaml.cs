@@ -64,11 +64,11 @@ namespace Effidit
 
             indentationTextBlock.Text = en ? "Paragraph Indentation" : "段首缩进：";
             emptyLinesGroupBox.Header = en ? "Empty Lines" : "空行设置" ;
-            radio01.Content = en ? "Add an empty line between adjacent paragraphs" : "在相邻的段落之间增加一个空行";
-            textBlock01.Text = en ? "Add " : "在相邻的段落之间增加";
-            textBlock02.Text = en ? " empty lines between adjacent paragraphs" : "个空行";
-            radio03.Content = en ? "Delete empty lines" : "删除段落之间的空行";
-            radio04.Content = en ? "No actions" : "保持目前的状态";
+            addEmptyLineRadio.Content = en ? "Add an empty line between adjacent paragraphs" : "在相邻的段落之间增加一个空行";
+            addEmptyLinesPrefixTextBlock.Text = en ? "Add " : "在相邻的段落之间增加";
+            addEmptyLinesSuffixTextBlock.Text = en ? " empty lines between adjacent paragraphs" : "个空行";
+            deleteEmptyLinesRadio.Content = en ? "Delete empty lines" : "删除段落之间的空行";
+            keepEmptyLinesRadio.Content = en ? "No actions" : "保持目前的状态";
 
             symbolsGroupBox.Header = en ? "Spaces and Symbols" : "空格与标点符号";
             toFullWidthSymbols.Content = en ? "Transform the half-width symbols in Chinese sentences to full-width format" : "将中文句子中的半角标点符号转换成全角格式";
@@ -90,13 +90,13 @@ namespace Effidit
 
             // Encoding of adding_empty_lines: 1 adds one empty line, a value above 1 adds that
             // many, a negative value deletes empty lines, and 0 means no action.
-            this.radio01.IsChecked = (spec.adding_empty_lines == 1);
-            this.radio02.IsChecked = (spec.adding_empty_lines > 1);
-            this.radio03.IsChecked = (spec.adding_empty_lines < 0);
-            this.radio04.IsChecked = (spec.adding_empty_lines == 0);
-            // Otherwise textBox01 keeps its XAML default of 2.
+            this.addEmptyLineRadio.IsChecked = (spec.adding_empty_lines == 1);
+            this.addEmptyLinesRadio.IsChecked = (spec.adding_empty_lines > 1);
+            this.deleteEmptyLinesRadio.IsChecked = (spec.adding_empty_lines < 0);
+            this.keepEmptyLinesRadio.IsChecked = (spec.adding_empty_lines == 0);
+            // Otherwise emptyLineCountTextBox keeps its XAML default of 2.
             if (spec.adding_empty_lines > 1) {
-                this.textBox01.Text = spec.adding_empty_lines.ToString();
+                this.emptyLineCountTextBox.Text = spec.adding_empty_lines.ToString();
             }
 
             this.toFullWidthSymbols.IsChecked = spec.to_full_width_symbols;
@@ -213,24 +213,24 @@ namespace Effidit
 
             spec.indentation = indentationTextBox.Text;
 
-            if (radio01.IsChecked.Value) {
+            if (addEmptyLineRadio.IsChecked.Value) {
                 spec.adding_empty_lines = 1;
             }
-            else if (radio02.IsChecked.Value) {
-                // If textBox01 is not a valid integer, the previous adding_empty_lines value is
+            else if (addEmptyLinesRadio.IsChecked.Value) {
+                // If emptyLineCountTextBox is not a valid integer, the previous adding_empty_lines value is
                 // kept.
                 try {
-                    int len = Int32.Parse(textBox01.Text);
+                    int len = Int32.Parse(emptyLineCountTextBox.Text);
                     spec.adding_empty_lines = len;
                 }
                 catch (Exception e) {
                     // Ignore
                 }
             }
-            else if (radio03.IsChecked.Value) {
+            else if (deleteEmptyLinesRadio.IsChecked.Value) {
                 spec.adding_empty_lines = -1;
             }
-            else if (radio04.IsChecked.Value) {
+            else if (keepEmptyLinesRadio.IsChecked.Value) {
                 spec.adding_empty_lines = 0;
             }
 
