@@ -60,8 +60,8 @@ namespace Effidit
 			this.searchButton.Foreground = dark_blue;
 			this.searchWordButton.Foreground = dark_blue;
 			this.Title = is_en ? "Manage My Error Correction Data" : "管理我的纠错数据";
-			this.mainTab1.Header = is_en ? "Ignored errors" : "错误忽略信息";
-			this.mainTab2.Header = is_en ? "Word dictionary" : "自定义词库";
+			this.ignoredErrorsTab.Header = is_en ? "Ignored errors" : "错误忽略信息";
+			this.wordDictTab.Header = is_en ? "Word dictionary" : "自定义词库";
 			this.textBlockFilter1.Text = is_en ? "Keywords for filtering: " : "过滤条件: ";
 			this.textBlockFilter2.Text = is_en ? "Keywords for filtering: " : "过滤条件: ";
 			this.searchButton.ToolTip = is_en ? "Filter results by the keywords" : "按照关键词过滤结果";
@@ -72,12 +72,12 @@ namespace Effidit
 			this.mainTabControl.FontSize = 13;
 			this.keywordTextBox.FontSize = 14;
 			this.textBlockStat1.FontSize = 14;
-			this.listView1.FontSize = 14;
+			this.ignoredErrorsListView.FontSize = 14;
 			this.wordTextBox.FontSize = 14;
 			this.textBlockStat2.FontSize = 14;
-			this.listView2.FontSize = 14;
-			this.listView1.SelectionChanged += new SelectionChangedEventHandler(ListView1_SelectionChanged);
-			this.listView1.MouseDoubleClick += new MouseButtonEventHandler(ListView1_MouseDoubleClick);
+			this.wordDictListView.FontSize = 14;
+			this.ignoredErrorsListView.SelectionChanged += new SelectionChangedEventHandler(IgnoredErrorsListView_SelectionChanged);
+			this.ignoredErrorsListView.MouseDoubleClick += new MouseButtonEventHandler(IgnoredErrorsListView_MouseDoubleClick);
 			this.keywordTextBox.PreviewKeyDown += this.KeywordTextBox_PreviewKeyDown;
 			this.searchButton.Click += this.SearchButton_Click;
 			this.deleteButton.Click += this.DeleteButton_Click;
@@ -87,24 +87,24 @@ namespace Effidit
 			this.deleteWordButton.Click += this.DeleteWordButton_Click;
 			// Both lists are filled once here. After that they are rebuilt only by filter, add,
 			// delete or header-click actions.
-			SetListView_IgnoredErrors(listView1, textBlockStat1);
-			SetListView_WordDict(listView2, textBlockStat2);
+			SetListView_IgnoredErrors(ignoredErrorsListView, textBlockStat1);
+			SetListView_WordDict(wordDictListView, textBlockStat2);
 		}
 
 		private void SearchButton_Click(object sender, RoutedEventArgs ev)
 		{
-			SetListView_IgnoredErrors(listView1, textBlockStat1);
+			SetListView_IgnoredErrors(ignoredErrorsListView, textBlockStat1);
 		}
 
 		private void SearchWordButton_Click(object sender, RoutedEventArgs ev)
 		{
-			SetListView_WordDict(listView2, textBlockStat2);
+			SetListView_WordDict(wordDictListView, textBlockStat2);
 		}
 
 		private void DeleteButton_Click(object sender, RoutedEventArgs ev)
 		{
 			bool is_en = (config_.Preferences.interface_lang == LanguageId.En);
-			System.Collections.IList selected_items = this.listView1.SelectedItems;
+			System.Collections.IList selected_items = this.ignoredErrorsListView.SelectedItems;
 			int selected_count = selected_items == null ? 0 : selected_items.Count;
 			if (selected_count <= 0)
 				return;
@@ -124,7 +124,7 @@ namespace Effidit
 				keys.Add(k);
 			}
 			this.error_ignore_table_.Delete(keys);
-			SetListView_IgnoredErrors(listView1, textBlockStat1);
+			SetListView_IgnoredErrors(ignoredErrorsListView, textBlockStat1);
 		}
 
 		private void AddWordButton_Click(object sender, RoutedEventArgs ev)
@@ -133,13 +133,13 @@ namespace Effidit
 			dlg.Owner = this;
 			dlg.ShowDialog();
 			word_table_.Add(dlg.WordList);
-			SetListView_WordDict(listView2, textBlockStat2);
+			SetListView_WordDict(wordDictListView, textBlockStat2);
 		}
 
 		private void DeleteWordButton_Click(object sender, RoutedEventArgs ev)
 		{
 			bool is_en = (config_.Preferences.interface_lang == LanguageId.En);
-			System.Collections.IList selected_items = this.listView2.SelectedItems;
+			System.Collections.IList selected_items = this.wordDictListView.SelectedItems;
 			int selected_count = selected_items == null ? 0 : selected_items.Count;
 			if (selected_count <= 0)
 				return;
@@ -156,7 +156,7 @@ namespace Effidit
 				keys.Add(info.Text);
 			}
 			this.word_table_.Delete(keys);
-			SetListView_WordDict(listView2, textBlockStat2);
+			SetListView_WordDict(wordDictListView, textBlockStat2);
 		}
 
 		private void KeywordTextBox_PreviewKeyDown(object sender, KeyEventArgs ev)
@@ -332,10 +332,10 @@ namespace Effidit
 		/// Builds an HTML preview: the sentence with each ignored error in bold and underlined,
 		/// followed by one indented explanation line per error.
 		/// </summary>
-		private void ListView1_SelectionChanged(object sender, SelectionChangedEventArgs ev)
+		private void IgnoredErrorsListView_SelectionChanged(object sender, SelectionChangedEventArgs ev)
 		{
 			bool is_en = (config_.Preferences.interface_lang == LanguageId.En);
-			SentenceTabInfoItem info = this.listView1.SelectedItem as SentenceTabInfoItem;
+			SentenceTabInfoItem info = this.ignoredErrorsListView.SelectedItem as SentenceTabInfoItem;
 			if (info == null)
 				return;
 			List<ErrorIgnoreItem> error_list = new List<ErrorIgnoreItem>();
@@ -380,7 +380,7 @@ namespace Effidit
 			SetControlStates();
 		}
 
-		private void ListView1_MouseDoubleClick(object sender, MouseButtonEventArgs ev)
+		private void IgnoredErrorsListView_MouseDoubleClick(object sender, MouseButtonEventArgs ev)
 		{
 		}
 
@@ -411,7 +411,7 @@ namespace Effidit
 			last_clicked_header_ = header;
 			last_direction_ = direction;
 			SortWords();
-			RefreshListView_WordDict(listView2);
+			RefreshListView_WordDict(wordDictListView);
 		}
 
 		/// <summary>
